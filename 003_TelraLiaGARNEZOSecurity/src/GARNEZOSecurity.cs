@@ -1471,7 +1471,8 @@ namespace TelraLia.GARNEZO.Security
             logger.WriteDebugLog(MethodBase.GetCurrentMethod(), "开始检查.");
             try
             {
-                int keyCount = GFASecurityAPI.DetectKey();
+                //DetectKey返回设备类型(-1没有检测到设备,0 USBKEY,1智能卡,2软证书),检测到即为1个UKey
+                int keyCount = GFASecurityAPI.DetectKey() < 0 ? 0 : 1;
                 if (keyCount <= 0)
                 {
                     logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "未插入商务部UKey!");
@@ -1536,7 +1537,7 @@ namespace TelraLia.GARNEZO.Security
                 Dictionary<int, string> names = GFASecurityAPI.ListCertsNames();
                 if (names.Count == 1)
                 {
-                    GFASecurityAPI.Index = 0;
+                    GFASecurityAPI.Index = names.Keys.First();
                 }
                 else
                 {

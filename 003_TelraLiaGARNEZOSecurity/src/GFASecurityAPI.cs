@@ -9,7 +9,7 @@ namespace TelraLia.GARNEZO.Security
     /// <summary>
     /// Every public method creates its own COM control and releases it in finally. The only state
     /// kept between calls is the static certificate index, which is shared by all callers in the
-    /// process.
+    /// process. Only a real COM object is released; the DS20SignLib stand-in is a managed object.
     /// </summary>
     public class GFASecurityAPI
     {
@@ -40,7 +40,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -55,7 +55,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
 
@@ -74,7 +74,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -133,7 +133,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -162,7 +162,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -186,7 +186,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -208,7 +208,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -246,7 +246,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -268,7 +268,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -290,7 +290,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -314,10 +314,8 @@ namespace TelraLia.GARNEZO.Security
                 certInfo["Subject"] = cert.Subject;
                 certInfo["Issuer"] = cert.Issuer;
                 certInfo["SerialNumber"] = cert.SerialNumber;
-                // "hh" is a 12-hour clock with no AM/PM marker. For example, 13:05 and 01:05 both
-                // print as 01:05.
-                certInfo["ValidFrom"] = cert.ValidFrom.ToString("yyyy-MM-dd hh:mm:ss");
-                certInfo["ValidTo"] = cert.ValidTo.ToString("yyyy-MM-dd hh:mm:ss");
+                certInfo["ValidFrom"] = cert.ValidFrom.ToString("yyyy-MM-dd HH:mm:ss");
+                certInfo["ValidTo"] = cert.ValidTo.ToString("yyyy-MM-dd HH:mm:ss");
                 // The first argument is always 0. The second picks the name field stored under
                 // each key; the numbers are not in key order.
                 certInfo["CERT_OU"] = cert.GetCertRDN(0, 3);
@@ -336,7 +334,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -358,7 +356,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -377,7 +375,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -399,7 +397,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -416,7 +414,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -438,7 +436,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -460,7 +458,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -482,7 +480,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -504,7 +502,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -520,7 +518,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -538,7 +536,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -554,7 +552,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         #region 内部私有方法
@@ -596,7 +594,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         /// <summary>
@@ -625,7 +623,7 @@ namespace TelraLia.GARNEZO.Security
             }
             finally
             {
-                System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
+                if (System.Runtime.InteropServices.Marshal.IsComObject(inst)) System.Runtime.InteropServices.Marshal.ReleaseComObject(inst);
             }
         }
         #endregion

@@ -9,7 +9,7 @@ using System.Security.Cryptography;
 namespace TelraLia.Pub.Config
 {
     //定义框架内配置事项ENUM类型
-    public enum ConfigItem { WinService, Infos, BaseConfig }
+    public enum ConfigItem { WinService, Infos, BaseConfig, App, Setting, None, UserBundle, ECompClient, Branding_Desc, AppSetting }
 
     /// <summary>
     /// Loads conf\&lt;name&gt;.xml from the folder of the executing assembly and caches each

@@ -30,7 +30,7 @@ namespace TelraLia.Pub.AutoUpdate.Core
         /// </summary>
         public static string getFileVersion(string basePath, string fileRelativePath)
         {
-            using (FileStream fs = new FileStream(basePath+fileRelativePath, FileMode.Open))
+            using (FileStream fs = new FileStream(basePath+fileRelativePath, FileMode.Open, FileAccess.Read))
             {
                 md5.Initialize();
                 byte[] b = md5.ComputeHash(fs); 

@@ -18,7 +18,7 @@ namespace TelraLia.Plugin.JSCA.Security
     /// Static facade over one CryptoAPI session; the provider, key and hash handles are shared
     /// static fields, so calls are not independent and must not overlap.
     /// </summary>
-    public class JSCASecurtiyAPI
+    public partial class JSCASecurtiyAPI
     {    
         private const string JSCA_PROVNAME_0 = "IdeaBank Secucard Cryptographic Provider V1.0";
         private const string JSCA_PROVNAME_1 = "HaiTai Cryptographic Service Provider 20575";
@@ -162,8 +162,7 @@ namespace TelraLia.Plugin.JSCA.Security
             }
 
             // An encipherment container holds the wrong key for signing, so its handles are closed
-            // and the next container is tried. The recursive result is ignored and this call still
-            // returns true, even when no signing container was found.
+            // and the next container is tried; its result is this call's result.
             if(extDict.ContainsKey(KEY_USE) && extDict[KEY_USE].ToLower().Contains(ENC_LAB.ToLower()))
             {
                 if (hKey != IntPtr.Zero)
@@ -178,7 +177,7 @@ namespace TelraLia.Plugin.JSCA.Security
                 // Zeroed so _jsClearEnv will not free the released handles a second time.
                 hKey = IntPtr.Zero;
                 hCryptProv = IntPtr.Zero;
-                _jsGetKeyInContainer(CRYPT_NEXT,type);
+                return _jsGetKeyInContainer(CRYPT_NEXT,type);
             }
 
             return true;
@@ -260,9 +259,8 @@ namespace TelraLia.Plugin.JSCA.Security
                 string inData = Convert.ToString(args["inData"]);
                 string certBase64 = string.Empty;
                 string signDataPem = string.Empty;
-                // The Base64 echo of the input uses UTF-8, but the hash below uses GB2312; for
-                // non-ASCII text the two byte sequences differ.
-                string inDataBase64 = System.Convert.ToBase64String(utf8Encoding.GetBytes(inData)); 
+                // The Base64 echo of the input gives the GB2312 bytes that the hash below covers.
+                string inDataBase64 = System.Convert.ToBase64String(gb2312Encoding.GetBytes(inData)); 
 
                 uint size = 0;
                 // Uses the hKey left by _jsInitEnv; it is only valid inside the template's open
@@ -380,7 +378,8 @@ namespace TelraLia.Plugin.JSCA.Security
                     string passwd = Convert.ToString(args["passwd"]);
                     ASCIIEncoding asciiEncoding = new ASCIIEncoding();
                     // Non-ASCII characters in the PIN are turned into '?' by ASCIIEncoding.
-                    byte[] bytePasswd = asciiEncoding.GetBytes(passwd);
+                    // PP_SIGNATURE_PIN takes a NUL-terminated string.
+                    byte[] bytePasswd = asciiEncoding.GetBytes(passwd + "\0");
                     if (!CryptSetProvParam(hCryptProv, PP_SIGNATURE_PIN, bytePasswd, 0))
                     {
                         return createErrResultType(JSCAError.Err70102);

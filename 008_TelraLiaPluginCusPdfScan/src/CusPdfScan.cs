@@ -148,7 +148,7 @@ namespace TelraLia.Plugin.Cus.PdfScan
                         // the per-card default folder.
                         if (string.IsNullOrEmpty(fileFullPath))
                         {
-                            wssp_Result = WSSPSecureAPI.SpcGetCardID(ref cardID);
+                            wssp_Result = WSSPSecureAPI.SpcGetCardID(out cardID);
                             if (wssp_Result != 0)
                             {
                                 return CusSecurity.createErrResultType(wssp_Result);

@@ -5,7 +5,6 @@ using TelraLia.Pub.Utils.attr;
 using TelraLia.Pub.Utils.entity;
 using TelraLia.Pub.Utils.helper;
 using TelraLia.Plugin.FileUpload.form; 
-using TelraLia.Pub.Utils.log;  
 using TelraLia.Pub.Utils.util;
 using TelraLia.Plugin.Pub.Base.template;
 using TelraLia.Plugin.FileUpload.entity;
@@ -119,9 +118,17 @@ namespace TelraLia.Plugin.FileUpload
                         string fileName = file.ContainsKey("fileName") ? Convert.ToString(file["fileName"]) : string.Empty;//原来文件名
                         string filePath = Convert.ToString(file["filePath"]);//上传目标文件名,默认@现有文件名+输入文件名不同的时候为.inputfilename.现有文件名
                         filePath = FileUtils.FormatPath(rootPath, filePath);
-                        // FileInfo.Length throws FileNotFoundException when the file is missing,
-                        // so one missing file aborts the whole batch right in the log call.
+                        // A missing file is not queued: it is reported with status "-4" and the batch goes on.
                         System.IO.FileInfo fileObj = new System.IO.FileInfo(filePath);
+                        if (!fileObj.Exists)
+                        {
+                            fileInfo["filePath"] = filePath;
+                            fileInfo["uploadFileName"] = fileName;
+                            fileInfo["status"] = "-4";
+                            fileInfo["uploadFileInfo"] = "文件不存在:" + filePath;
+                            result = false;
+                            continue;
+                        }
                         // Without a target name, the stored name is only known from the server's
                         // fileId after upload. So the call is forced to wait, even if the caller
                         // asked not to.
@@ -169,6 +176,7 @@ namespace TelraLia.Plugin.FileUpload
                         for (int i = 0; i < fileInfoList.Count; i++)
                         {
                             Dictionary<string, object> fileInfo = fileInfoList[i]; //保存本次上传结果到结果集
+                            if ("-4".Equals(fileInfo["status"])) continue; //未加入上传列表
                             // Files are matched by the target upload name, not by local path,
                             // within the newest N entries. Two files with the same name, or an
                             // empty name, can match the wrong entity.

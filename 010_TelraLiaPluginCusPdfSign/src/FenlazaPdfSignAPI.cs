@@ -214,7 +214,7 @@ namespace TelraLia.Plugin.Cus.PdfSign
 
             // The digest is signed as given, with no hashing on this side; the cert output is not
             // used.
-            uint result = WSSPSecureAPI.SpcSignDataNoHash(Data, ref cert, ref Sign);
+            uint result = WSSPSecureAPI.SpcSignDataNoHash(Data, out cert, out Sign);
             if (result != 0)
             {
                 logger.WriteInfoLog(MethodInfo.GetCurrentMethod(), "调用UKey的SpcSignDataNoHash报错.errCode=" + result);

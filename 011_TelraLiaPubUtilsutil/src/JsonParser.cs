@@ -86,6 +86,14 @@ namespace TelraLia.Pub.Utils.util
                 } if (l.type == 1)
                 {
                     char sCh = (char)l.value;
+                    if (sCh == '-')
+                    {
+                        token = null;
+                        object n = parseValue();
+                        if (n is int) return -(int)n;
+                        if (n is long) return -(long)n;
+                        if (n is double) return -(double)n;
+                    }
                     if (sCh == '[')
                     {
                         token = null;

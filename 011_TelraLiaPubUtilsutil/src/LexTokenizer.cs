@@ -265,9 +265,7 @@ namespace TelraLia.Pub.Utils.util
                         {
                             c = 0;
                             bool neg = false;
-                            // Only '-' is taken as an exponent sign. With "1.0e+5", the '+' is not
-                            // consumed, so the word is empty and Double.Parse throws.
-                            if(neg=read()=='-') c=0;
+                            if((neg=read()=='-') || c=='+') c=0;
                             return Double.Parse(w+'.'+m+'E'+(neg?"-":"")+getWord("0-9"));
                         }
                         // Double.Parse uses the current culture. With a comma as the decimal
@@ -283,10 +281,11 @@ namespace TelraLia.Pub.Utils.util
                     {
                         c = 0;
                         bool neg = false;
-                        if(neg=read()=='-') c=0;
+                        if((neg=read()=='-') || c=='+') c=0;
                         return Double.Parse((w.Length==0?"0":w)+'E'+(neg?"-":"")+getWord("0-9"));
                     }
-                    return w.Length==0 ? 0 : Int32.Parse(w);
+                    int iv;
+                    return w.Length==0 ? 0 : Int32.TryParse(w, out iv) ? (object)iv : Int64.Parse(w);
                 }
                 else if(isIdentifierStart((char)c))
                 {   //a C# identifier

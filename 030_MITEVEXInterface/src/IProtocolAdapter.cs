@@ -31,7 +31,11 @@ namespace MITEVEX.Interface.Model
 
         InProgress = 0,
 
-        Success = 1
+        Success = 1,
+
+        SentFail = Failure,
+
+        SentSuccess = Success
     }
 
 

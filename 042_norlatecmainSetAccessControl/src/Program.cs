@@ -13,7 +13,8 @@ namespace norlatec.main.SetAccessControl
             string app_path = AppDomain.CurrentDomain.BaseDirectory;
 
             //本机路径
-            string old_path = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Machine);
+            // Mono keeps no machine variables and returns null; the run then goes on with an empty PATH.
+            string old_path = Environment.GetEnvironmentVariable("PATH", EnvironmentVariableTarget.Machine) ?? string.Empty;
             //备份原始变量
             File.WriteAllText(app_path + "environment_path_bak.txt", old_path, Encoding.GetEncoding("GBK"));
             // Both backups are written before PATH is changed, so they always hold the value as it
@@ -21,10 +22,10 @@ namespace norlatec.main.SetAccessControl
             Environment.SetEnvironmentVariable("PATH_BAK", old_path, EnvironmentVariableTarget.Machine);
             //修改系统变量
             Environment.SetEnvironmentVariable("IKEY_PATH", app_path, EnvironmentVariableTarget.Machine);
-            //如果运行路径长度在1010到1024之间，调整为%PATH_BAK%
-            if (app_path.Length > 1010 && app_path.Length < 1024)
+            //如果PATH长度在1010到1024之间，调整为%PATH_BAK%
+            if (old_path.Length > 1010 && old_path.Length < 1024)
             {
-                // With a base directory of 1011 to 1023 characters, PATH becomes
+                // With a PATH of 1011 to 1023 characters, PATH becomes
                 // "%IKEY_PATH%;%PATH_BAK%" instead of holding a second literal copy of the old
                 // value.
                 old_path = "%PATH_BAK%";

@@ -2,11 +2,14 @@ using System;
 using System.Windows.Forms;
 using TelraLia.Pub.WebSocketServer.websocket;
 using TelraLia.Pub.WebSocketServer.main;
+using TelraLia.Pub.WebSocketServer.usbdevice;
 
 namespace TelraLia.Pub.WebSocketServer.main
 {
     public partial class MainForm : Form
     {
+        private bool started;
+
         public MainForm()
         {
             // Hidden here and again in Load, so the tray-only window does not flash on screen
@@ -18,7 +21,7 @@ namespace TelraLia.Pub.WebSocketServer.main
 
         private void Form1_SizeChanged(object sender, EventArgs e)
         {
-            this.notifyIcon.Visible = false;
+            this.notifyIcon.Visible = true;
             this.Hide();
         }
 
@@ -27,12 +30,26 @@ namespace TelraLia.Pub.WebSocketServer.main
             this.ShowInTaskbar = false;
             this.Hide(); //API 〔TELRALIA-右下角云桥UI一闪而过问题修改〕
 
+            // Mono raises Load again when ShowInTaskbar recreates the window handle; the start runs once.
+            if (this.started)
+            {
+                return;
+            }
+            this.started = true;
+
             // Startup progress is shown in this popup, because the main form stays hidden.
             PopupWindow popup = new PopupWindow();
             popup.SetInfo("控件正在启动,请稍候...");
             popup.Show();
 
             WebSocketHandler.Start(this, popup);
+
+            // USB key reminder: starts once, with the main window.
+            USBDeviceHandler.Start();
+
+            // Under Mono the recreated window has no handle after Load; plug-in forms are created through
+            // FormStaticCache.mainForm.Invoke, which needs one.
+            this.BeginInvoke(new MethodInvoker(() => { var handle = this.Handle; }));
         }
 
         /**

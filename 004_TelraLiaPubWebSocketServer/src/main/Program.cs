@@ -17,8 +17,8 @@ namespace TelraLia.Pub.WebSocketServer.main
         /// Runs before Main, so libraries under the libs folders can be found before any type from
         /// them loads. Each folder is prepended to PATH, so the last one listed ends up first, e.g.
         /// "&lt;base&gt;libs/txrn;...;&lt;base&gt;libs;&lt;old PATH&gt;". The private bin path is
-        /// pushed into the loader through non-public framework members. If they are absent, the
-        /// Invoke calls throw and type initialisation fails.
+        /// pushed into the loader through non-public framework members; where the runtime lacks them
+        /// (Mono), that step is skipped.
         /// </summary>
         static Program()
         {
@@ -38,6 +38,7 @@ namespace TelraLia.Pub.WebSocketServer.main
             // 重新加载bin 目录下的配置文件.
             {
                 MethodInfo m1 = typeof(AppDomainSetup).GetMethod("UpdateContextProperty", BindingFlags.NonPublic | BindingFlags.Static);
+                if (m1 != null)
                 {
                     MethodInfo m2 = typeof(AppDomain).GetMethod("GetFusionContext", BindingFlags.Instance | BindingFlags.NonPublic);
                     m1.Invoke(null, new object[] { m2.Invoke(AppDomain.CurrentDomain, null), "PRIVATE_BINPATH", paths });

@@ -10,7 +10,7 @@ using System.Reflection;
 
 namespace TelraLia.Pub.WebSocketServer.update {
 
-    public class Updater {
+    public partial class Updater {
         private string serverURL;
         private static LoggerHelper logger = new LoggerHelper("WebSocketUpdater");
         public Updater() {
@@ -118,6 +118,7 @@ namespace TelraLia.Pub.WebSocketServer.update {
                    updateResult = updateResult && fileUpdater.Exists;
                 }
                 catch (System.Exception e) {
+                    updateResult = false;
                     logger.WriteErrLog(MethodInfo.GetCurrentMethod(), "更新TelraLia.Pub.AutoUpdate.Updater.exe失败",e);
                 }
 

@@ -55,6 +55,21 @@ namespace TelraLia.Pub.WebSocketServer.util
             }
         }
 
+        /// <summary>
+        /// 下载URL的内容, 失败时返回null.
+        /// </summary>
+        public static byte[] HttpDownload(string url)
+        {
+            try
+            {
+                return new FileReader(url).ReadData();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
         public byte[] ReadData()
         {
             if (this.data == null || this.data.Length == 0)

@@ -859,7 +859,8 @@ namespace TelraLia.Pub.WebSocketServer.websocket
                     var uploadSimulator = Process.Start(new ProcessStartInfo()
                     {
                         WorkingDirectory = nowPath,
-                        FileName = "TelraLia.Pub.AutoUpdate.Updater.exe",
+                        FileName = nowPath + "TelraLia.Pub.AutoUpdate.Updater.exe",
+                        Arguments = "-name " + name,
                     });
 
                     if (uploadSimulator != null)

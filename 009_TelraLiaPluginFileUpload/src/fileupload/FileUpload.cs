@@ -2,7 +2,6 @@ using TelraLia.Plugin.FileUpload.entity;
 using TelraLia.Plugin.FileUpload.form;
 using TelraLia.Pub.Utils.cache;
 using TelraLia.Pub.Utils.helper;
-using TelraLia.Pub.Utils.model;
 using Newtonsoft.Json;
 using System;
 using System.IO;
@@ -179,7 +178,7 @@ namespace TelraLia.Plugin.FileUpload.fileupload
                             if (temp.Length == 2)
                             {
                                 Cookie cookie_JSESSIONID = new Cookie(temp[0].Trim(), temp[1].Trim());
-                                cookie_JSESSIONID.Domain = uri.Authority;
+                                cookie_JSESSIONID.Domain = uri.Host;
                                 cookieContainer.Add(cookie_JSESSIONID);
                             }
                         }
@@ -282,8 +281,8 @@ namespace TelraLia.Plugin.FileUpload.fileupload
                             }
                         }
 
-                        //获取响应结果
-                        HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
+                        //获取响应结果(用完即关闭,释放连接)
+                        using HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
                         if (response.StatusCode == HttpStatusCode.OK)
                         {
                             //文件服务器返回标识
@@ -440,8 +439,8 @@ namespace TelraLia.Plugin.FileUpload.fileupload
                 httpWebRequest.Headers.Add("hash", hash);
 
 
-                //获取响应结果
-                HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
+                //获取响应结果(用完即关闭,释放连接)
+                using HttpWebResponse response = (HttpWebResponse)httpWebRequest.GetResponse();
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     //文件服务器返回标识

@@ -6,7 +6,7 @@ namespace TelraLia.Plugin.JSCA.Security.norlatec.error
     /// Error codes are returned as strings in ResultType, so callers compare them by their text
     /// value.
     /// </summary>
-    public static class JSCAError
+    public static partial class JSCAError
     {
         ///<summary>
         /// 开卡失败

@@ -17,7 +17,7 @@ namespace TelraLia.Plugin.JSCA.Security.norlatec.template
     /// <summary>
     /// JSCA安全模块的Templete
     /// </summary>
-    public static class JSCASecurityTemplate
+    public static partial class JSCASecurityTemplate
     {
         /// <summary>
         /// Opens the key, runs the callback, and always clears the handles in finally, even on
@@ -146,7 +146,8 @@ namespace TelraLia.Plugin.JSCA.Security.norlatec.template
 
                     string passwd = Convert.ToString(args["passwd"]);
                     ASCIIEncoding asciiEncoding = new ASCIIEncoding();
-                    byte[] bytePasswd = asciiEncoding.GetBytes(passwd);
+                    // PP_SIGNATURE_PIN takes a NUL-terminated string.
+                    byte[] bytePasswd = asciiEncoding.GetBytes(passwd + "\0");
                     // Sets the PIN on the provider handle opened just before it; the order
                     // matters.
                     if (!CryptSetProvParam(JSCASecurtiyAPI.hCryptProv, PP_SIGNATURE_PIN, bytePasswd, 0))
@@ -185,8 +186,8 @@ namespace TelraLia.Plugin.JSCA.Security.norlatec.template
             finally
             {
                 // Clears only when this call opened the session, so a session opened beforehand by
-                // the caller stays open. The string cast here can throw from inside finally.
-                if (args.ContainsKey("passwd") && !String.IsNullOrEmpty((string)args["passwd"]))
+                // the caller stays open.
+                if (args.ContainsKey("passwd") && !String.IsNullOrEmpty(Convert.ToString(args["passwd"])))
                 {
                     //关卡
                     JSCASecurtiyAPI._jsClearEnv();
@@ -197,37 +198,6 @@ namespace TelraLia.Plugin.JSCA.Security.norlatec.template
                     logger.WriteDebugLog(srcMethod, "无需关卡.");
                 }
             }
-        }
-
-        private static ResultType createErrResultType(MethodBase srcMethod,LoggerHelper logger, string errCode)
-        {
-            string errMsg = String.Empty;
-            switch (errCode)
-            {
-                case JSCAError.Err70101:
-                    errMsg = "开卡失败";
-                    break;
-                case JSCAError.Err70102:
-                    errMsg = "验证口令失败";
-                    break;
-                case JSCAError.Err70103:
-                    errMsg = "签名失败";
-                    break;
-                default:
-                    errMsg = "";
-                    break;
-            }
-
-            // Must come straight after the failed CryptoAPI call to report its error code.
-            errMsg = errMsg + "系统错误码:" + String.Format("0x{0:x}", Marshal.GetLastWin32Error());
-
-            var resultType = new ResultType();
-            resultType.Result = false;
-            resultType.addError(errMsg);
-            resultType.addError(errCode);
-            logger.WriteInfoLog(srcMethod,
-                "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Newtonsoft.Json.Formatting.Indented));
-            return resultType;
         }
 
     }

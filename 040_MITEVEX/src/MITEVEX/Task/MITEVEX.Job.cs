@@ -16,7 +16,7 @@ namespace MITEVEX.Task
     /// <summary>
     /// This module loads only after the CommunicationHandler module.
     /// </summary>
-    [ModuleExport("SW.Task", typeof(TaskModule), DependsOnModuleNames = new string[] { "CommunicationHandler" })]
+    [ModuleExport("MITEVEX.Task", typeof(TaskModule), DependsOnModuleNames = new string[] { "CommunicationHandler" })]
     [Export(typeof(IJobManager))]
     public class TaskModule : IModule, IJobManager
     {

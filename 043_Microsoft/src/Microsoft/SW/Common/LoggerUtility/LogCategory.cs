@@ -8,11 +8,15 @@ namespace Microsoft.SW.Common.LoggerUtility
     public enum LogCategory
     {
         /// <summary>
-        /// Members are numbered 0 to 3 in order; inserting one shifts the values after it.
+        /// Members are numbered from 0 in order; inserting one shifts the values after it.
         /// </summary>
         Debug,
         Exception,
         Info,
-        Warn
+        Warn,
+        Error,
+        Trace,
+        Information,
+        Stop
     }
 }

@@ -10,21 +10,29 @@ namespace Microsoft.SW.Common.LoggerUtility
     /// </summary>
     public class LogHelper
     {
+        public static void Log<T>(string message) where T : class
+        {
+            Log<T>(message, LogCategory.Info);
+        }
+
         public static void Log<T>(string message, LogCategory category) where T : class
         {
             Category t = Category.Debug;
             switch (category)
             {
                 case LogCategory.Debug:
+                case LogCategory.Trace:
                     t = Category.Debug;
                     break;
                 case LogCategory.Exception:
+                case LogCategory.Error:
                     t = Category.Exception;
                     break;
                 case LogCategory.Info:
+                case LogCategory.Information:
                     t = Category.Info;
                     break;
-                // Any category other than Debug, Exception or Info is logged as Warn.
+                // Warn and Stop are logged as Warn.
                 default:
                     t = Category.Warn;
                     break;

@@ -16,9 +16,10 @@ namespace Microsoft.SW.Common.Storage
             string dataFolder = string.Empty;
             // The ClickOnce data directory exists only in a network deployment; otherwise "data"
             // under the application base directory is used.
-            if (ApplicationDeployment.IsNetworkDeployed)
+            // Through AppInstallHelper, so this method also runs under Mono, which has no ClickOnce.
+            if (ClickOnce.AppInstallHelper.IsClickOnceAppRun)
             { //网络部署在客户端，该方法才可行
-                dataFolder = ApplicationDeployment.CurrentDeployment.DataDirectory;
+                dataFolder = ClickOnce.AppInstallHelper.DataDirectory;
             }
             else
             {//本机
@@ -55,7 +56,7 @@ namespace Microsoft.SW.Common.Storage
                 }
                 file = Path.Combine(dataFolder, array[array.Length - 1]);
 
-                Microsoft.SW.Common.LoggerUtility.LogHelper.Log<ClickOnceApplicationDataHelper>("写入：" + file, MITEVEX.Common.LoggerUtility.LogCategory.Debug);
+                Microsoft.SW.Common.LoggerUtility.LogHelper.Log<ClickOnceApplicationDataHelper>("写入：" + file, Microsoft.SW.Common.LoggerUtility.LogCategory.Debug);
             }
 
 
@@ -76,7 +77,7 @@ namespace Microsoft.SW.Common.Storage
             }
             catch (Exception ex)
             {
-                Microsoft.SW.Common.LoggerUtility.LogHelper.Log<ClickOnceApplicationDataHelper>(ex.ToString(), MITEVEX.Common.LoggerUtility.LogCategory.Exception);
+                Microsoft.SW.Common.LoggerUtility.LogHelper.Log<ClickOnceApplicationDataHelper>(ex.ToString(), Microsoft.SW.Common.LoggerUtility.LogCategory.Exception);
                 return false;
             }
         }
@@ -96,7 +97,7 @@ namespace Microsoft.SW.Common.Storage
                 // with a backslash.
                 file = file.Replace("/", "\\");
                 file = string.Format("{0}\\{1}", dataFolder, file);
-                Microsoft.SW.Common.LoggerUtility.LogHelper.Log<ClickOnceApplicationDataHelper>("读取：" + file, MITEVEX.Common.LoggerUtility.LogCategory.Debug);
+                Microsoft.SW.Common.LoggerUtility.LogHelper.Log<ClickOnceApplicationDataHelper>("读取：" + file, Microsoft.SW.Common.LoggerUtility.LogCategory.Debug);
                 if (File.Exists(file))
                 {
                     using (FileStream readFile = File.Open(file, FileMode.OpenOrCreate))

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using TelraLia.Tests;
+
+namespace TelraLia.Plugin.FileUpload.Tests
+{
+    /// <summary>
+    /// The upload server stand-in SwServer.exe (copied beside the tests) started as a process on a free
+    /// loopback port; its console lines are kept. Its data folder is data\ beside the tests.
+    /// </summary>
+    public sealed class SwServerFixture : IDisposable
+    {
+        private readonly Process process;
+
+        public readonly ConcurrentQueue<string> Lines = new ConcurrentQueue<string>();
+
+        public readonly int Port = LocalComponent.FreePort();
+
+        public string UploadUrl
+        {
+            get { return "http://127.0.0.1:" + Port + "/upload/uploadApi?fn=1001"; }
+        }
+
+        public static string DataDir
+        {
+            get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data"); }
+        }
+
+        public SwServerFixture()
+        {
+            UseTestFolderAsBase();
+            if (Directory.Exists(DataDir))
+            {
+                Directory.Delete(DataDir, true);
+            }
+            string exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SwServer.exe");
+            bool mono = Type.GetType("Mono.Runtime") != null;
+            process = new Process();
+            process.StartInfo = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + Port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            process.OutputDataReceived += (s, e) => { if (e.Data != null) Lines.Enqueue(e.Data); };
+            process.ErrorDataReceived += (s, e) => { if (e.Data != null) Lines.Enqueue(e.Data); };
+            process.Start();
+            process.BeginOutputReadLine();
+            process.BeginErrorReadLine();
+            WaitForLine(l => l.Contains("listening on"));
+        }
+
+        /// <summary>
+        /// The test host's BaseDirectory is not the tests' folder (xunit appDomain "denied": the test host's
+        /// own folder, and the tests are run from a shadow copy; in an AppDomain under Mono: the folder without
+        /// its trailing separator), but the local
+        /// component reads HandlerSetting.xml, conf\ and the plug-ins from BaseDirectory + name, as the
+        /// installed program does from its folder. Under Mono the domain's setup can be pointed there.
+        /// </summary>
+        private static void UseTestFolderAsBase()
+        {
+            string folder = Path.GetDirectoryName(new Uri(typeof(SwServerFixture).Assembly.CodeBase).LocalPath) + Path.DirectorySeparatorChar;
+            var setup = typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (setup != null && AppDomain.CurrentDomain.BaseDirectory != folder)
+            {
+                ((AppDomainSetup)setup.GetValue(AppDomain.CurrentDomain)).ApplicationBase = folder;
+            }
+        }
+
+        public string WaitForLine(Func<string, bool> match, int timeoutMs = 20000)
+        {
+            var until = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (DateTime.Now < until)
+            {
+                var line = Lines.FirstOrDefault(match);
+                if (line != null)
+                {
+                    return line;
+                }
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("SwServer did not log the line; it logged:\n" + string.Join("\n", Lines));
+        }
+
+        public void Dispose()
+        {
+            if (!process.HasExited)
+            {
+                process.Kill();
+            }
+            process.WaitForExit(5000);
+            process.Dispose();
+        }
+    }
+}
