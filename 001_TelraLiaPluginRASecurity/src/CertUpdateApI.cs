@@ -216,12 +216,11 @@ namespace TelraLia.Plugin.RA.Security
         private static extern uint _APP_DeclareData(byte[] szInputData, uint nInputDataLen, byte[] szSignData, ref uint nSignDataLen, byte[] szCertID, ref uint nCertIDLen);
 
         /// <summary>
-        /// The message comes back as an ANSI BSTR, which the marshaller converts to a managed
-        /// string.
+        /// The message comes back as a pointer to an ANSI string owned by the library, read with
+        /// Marshal.PtrToStringAnsi (Mono does not marshal an AnsiBStr return value).
         /// </summary>
         [DllImport("CertUpdateApi.dll", EntryPoint = "APP_GetErrMsg", CharSet = CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
-        private static extern string _APP_GetErrMsg(uint errCode);
+        private static extern IntPtr _APP_GetErrMsg(uint errCode);
 
         #endregion
 
@@ -517,7 +516,7 @@ namespace TelraLia.Plugin.RA.Security
             {
                 return "成功!";
             }
-            string strErr = _APP_GetErrMsg(errCode);
+            string strErr = Marshal.PtrToStringAnsi(_APP_GetErrMsg(errCode));
             return strErr;
         }
     }

@@ -110,11 +110,10 @@ namespace TelraLia.Plugin.RA.Security
             uint errCode = UserCpuCardAPI.SpcInitEnvEx();
             if (errCode != 0)
             {
-                // The environment is cleared even when init fails. Init failures use
-                // createErrResultType (RA messages), while the later SPC failures use
+                // The environment is cleared even when init fails. SPC failures use
                 // Spc_createErrResultType.
                 UserCpuCardAPI.SpcClearEnv();
-                return createErrResultType(errCode);
+                return Spc_createErrResultType(errCode);
             }
 
             ResultType resultType = new ResultType();
@@ -137,7 +136,7 @@ namespace TelraLia.Plugin.RA.Security
                     data["message"] = "用户验证密码失败.";
                     logger.WriteInfoLog(MethodInfo.GetCurrentMethod(), "用户验证密码失败!");
                     UserCpuCardAPI.SpcClearEnv();
-                    resultType = createErrResultType(errCode);
+                    resultType = Spc_createErrResultType(errCode);
                     // The data dictionary is attached as an extra error entry so the caller still
                     // sees hasUserPIN and VerifyPINSuccess on failure.
                     resultType.addError(data);
@@ -1274,8 +1273,7 @@ namespace TelraLia.Plugin.RA.Security
                 }
 
 
-                // Only four values are checked, including AdminPassWd, although the error text
-                // lists three.
+                // Four values are checked, AdminPassWd included.
                 if (args.ContainsKey("SignCertPEM") && args["SignCertPEM"] != null && args.ContainsKey("EnvCertPEM") && args["EnvCertPEM"] != null && args.ContainsKey("EnvDataPEM") && args["EnvDataPEM"] != null && args.ContainsKey("AdminPassWd") && args["AdminPassWd"] != null)
                 {
                     // 获得必要参数
@@ -1316,7 +1314,7 @@ namespace TelraLia.Plugin.RA.Security
                 else
                 {
                     resultType.Result = false;
-                    resultType.addError("args中必须要包含必要的非空参数" + "SignCertPEM、EnvCertPEM、EnvDataPEM");
+                    resultType.addError("args中必须要包含必要的非空参数" + "SignCertPEM、EnvCertPEM、EnvDataPEM、AdminPassWd");
                     resultType.addError(BaseCompErrors.Err50000);
                     logger.WriteInfoLog(MethodInfo.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented));
                     return resultType;
@@ -1482,14 +1480,14 @@ namespace TelraLia.Plugin.RA.Security
                 uint errCode2 = CertUpdateApI.APP_InitCpuCard();
                 if (errCode2 != 0)
                 {
-                    return createErrResultType(errCode2);
+                    return APP_createErrResultType(errCode2);
                 }
                 logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_打开卡完成");
 
                 errCode2 = CertUpdateApI.APP_getItemUserInfo(out string xmlUserInfo2);
                 if (errCode2 != 0)
                 {
-                    return createErrResultType(errCode2);
+                    return APP_createErrResultType(errCode2);
                 }
                 logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_取卡内的用户信息完成");
                 resultType.Result = true;
@@ -1939,12 +1937,12 @@ namespace TelraLia.Plugin.RA.Security
                     uint errCode = CertUpdateApI.APP_InitCpuCard();
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     errCode = CertUpdateApI.APP_GetCryptAlgo(out uint appcryptAlgo);
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     resultType.Result = true;
                     resultType.addData(appcryptAlgo.ToString());
@@ -1984,7 +1982,7 @@ namespace TelraLia.Plugin.RA.Security
                     uint errCode = CertUpdateApI.APP_InitCpuCard();
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_打开卡完成");
 
@@ -1998,7 +1996,7 @@ namespace TelraLia.Plugin.RA.Security
                         {
                             logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "RA_APP_验证密码失败后，关卡失败!错误代码:" + errCode2 + "错误信息:" + UserCpuCardAPI.RA_GetErrMsg(errCode));
                         }
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_验证密码完成");
                     resultType.Result = true;
@@ -2042,7 +2040,7 @@ namespace TelraLia.Plugin.RA.Security
                     uint errCode = CertUpdateApI.APP_InitCpuCard();
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP开卡完成");
                     // 获得必要参数
@@ -2051,7 +2049,7 @@ namespace TelraLia.Plugin.RA.Security
                     errCode = CertUpdateApI.APP_unlockPasswd(unlockPWD, newUserPWD);
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "RA_解锁调用完成");
                     resultType.Result = true;
@@ -2100,14 +2098,14 @@ namespace TelraLia.Plugin.RA.Security
                 uint errCode = CertUpdateApI.APP_InitCpuCard();
                 if (errCode != 0)
                 {
-                    return createErrResultType(errCode);
+                    return APP_createErrResultType(errCode);
                 }
                 logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_打开卡完成");
                 //APP_getUserCertID
                 errCode = CertUpdateApI.APP_getUserCertID(out string certID);
                 if (errCode != 0)
                 {
-                    return createErrResultType(errCode);
+                    return APP_createErrResultType(errCode);
                 }
                 logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_取卡内签名证书的证书号完成");
                 resultType.Result = true;
@@ -2145,14 +2143,14 @@ namespace TelraLia.Plugin.RA.Security
                 uint errCode2 = CertUpdateApI.APP_InitCpuCard();
                 if (errCode2 != 0)
                 {
-                    return createErrResultType(errCode2);
+                    return APP_createErrResultType(errCode2);
                 }
                 logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_打开卡完成");
                 //APP_getItemUserInfo
                 errCode2 = CertUpdateApI.APP_getItemUserInfo(out string xmlUserInfo2);
                 if (errCode2 != 0)
                 {
-                    return createErrResultType(errCode2);
+                    return APP_createErrResultType(errCode2);
                 }
                 logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_取卡内的用户信息完成");
                 resultType.Result = true;
@@ -2195,7 +2193,7 @@ namespace TelraLia.Plugin.RA.Security
                     uint errCode = CertUpdateApI.APP_InitCpuCard();
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP开卡完成");
                     errCode = CertUpdateApI.APP_InitMakeCard(clearCardPWD, out byte[] pTAC, out string pBatchNumber);
@@ -2207,7 +2205,7 @@ namespace TelraLia.Plugin.RA.Security
                             logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "RA_APP_发卡初始化失败关卡失败!错误代码:" + errCode2 + "错误信息:" + UserCpuCardAPI.RA_GetErrMsg(errCode));
                         }
                         logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP关卡完成");
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP卡初始化完成");
                     resultType.Result = true;
@@ -2260,7 +2258,7 @@ namespace TelraLia.Plugin.RA.Security
                     uint errCode = CertUpdateApI.APP_WriteCpuCard(SignCertPEM, EnvCertPEM, CASignKeyPEM, CAEnvKeyPEM, KmsKeyPEM, EnvDataPEM, CardInfoPEM, AdminPassWd);
                     if (errCode != 0)
                     {
-                        return createErrResultType(errCode);
+                        return APP_createErrResultType(errCode);
                     }
                     logger.WriteDebugLog(MethodInfo.GetCurrentMethod(), "APP_写卡完成");
                     resultType.Result = true;
@@ -2307,7 +2305,7 @@ namespace TelraLia.Plugin.RA.Security
                 uint errCode = CertUpdateApI.APP_DeclareData(inData, out string pDest64, out byte[] pSignature, out string pFillType);
                 if (errCode != 0)
                 {
-                    return createErrResultType(errCode);
+                    return APP_createErrResultType(errCode);
                 }
                 resultType.Result = true;
                 resultType.addData(pDest64);
@@ -2423,8 +2421,7 @@ namespace TelraLia.Plugin.RA.Security
                 msg += ",还可重试" + cnt + "次";
             }
 
-            // Every branch below assigns msg. The default branch looks the code up again, so any
-            // text built above is replaced whichever case runs.
+            // The special codes below replace msg; the default keeps it, retry count included.
             switch (errCode)
             {
                 // This code gets a fixed decoding message in all three error builders.
@@ -2477,7 +2474,6 @@ namespace TelraLia.Plugin.RA.Security
                     msg = "密钥不存在，请重新启动客户端控件后再登录，或联系所属数据分中心重新制卡";
                     break;
                 default:
-                    msg = UserCpuCardAPI.RA_GetErrMsg(errCode);
                     break;
 
             }

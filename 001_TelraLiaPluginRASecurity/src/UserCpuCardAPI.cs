@@ -330,9 +330,9 @@ namespace TelraLia.Plugin.RA.Security
 
         //功能：获取错误消息字符串，详细错误编码参见附录C
         //Ansi - Specifies that the marshaled string should be an ANSI string.
+        // 返回的字符串归原生库所有, 按ANSI字符串读取(Mono不支持AnsiBStr返回值)
         [DllImport("UserCpuCardApi.dll", EntryPoint = "RA_GetErrMsg", CharSet = CharSet.Ansi)]
-        [return: MarshalAs(UnmanagedType.AnsiBStr)]
-        private static extern String _RA_GetErrMsg(uint errCode);
+        private static extern IntPtr _RA_GetErrMsg(uint errCode);
 
         /// <summary>
         /// 检测pointSec读卡器是否存在
@@ -1157,7 +1157,7 @@ namespace TelraLia.Plugin.RA.Security
             {
                 return "成功!";
             }
-            string errMsg = UserCpuCardAPI._RA_GetErrMsg(errCode);
+            string errMsg = Marshal.PtrToStringAnsi(UserCpuCardAPI._RA_GetErrMsg(errCode));
             return errMsg;
         }
     }
