@@ -131,6 +131,7 @@ namespace TelraLia.Pub.AutoUpdate.Updater
                     this.UpdateStarted();
                 }
 
+                int failedCount = 0;
                 if (this.fileCount > 0)
                 {
                     foreach (var item in this.downLoadFileRelativeList)
@@ -160,6 +161,7 @@ namespace TelraLia.Pub.AutoUpdate.Updater
 
                             if (fileInfo == null)
                             {
+                                failedCount++;
                                 this.CurrentFileUpdatingProgress(Convert.ToUInt64(this.fileCount), Convert.ToUInt64(this.haveUpgradeCount));
                             }
                             else
@@ -203,7 +205,10 @@ namespace TelraLia.Pub.AutoUpdate.Updater
 
                 if (this.fileCount > 0 || removedFileList.Count > 0)
                 {
-                    this.updateConfig.ClientVersion = ver;
+                    if (failedCount == 0)
+                    {//有文件下载失败时不记录新版本, 下次更新重试
+                        this.updateConfig.ClientVersion = ver;
+                    }
                     this.updateConfig.Save();
                     DirectoryInfo directoryInfo = new DirectoryInfo("Update");
                     directoryInfo.Delete(true);

@@ -6,6 +6,7 @@ using TelraLia.Pub.Utils.util;
 using System.Text.RegularExpressions;
 using TelraLia.Pub.Utils.helper;
 using TelraLia.Pub.Utils.cache;
+using TelraLia.Plugin.Cus.Security;
 
 
 namespace TelraLia.Plugin.Cus.PdfScan

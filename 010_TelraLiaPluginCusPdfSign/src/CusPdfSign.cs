@@ -7,12 +7,12 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
+using Formatting = Newtonsoft.Json.Formatting;
 using TelraLia.Pub.Utils;
 using TelraLia.Pub.Utils.helper;
 using TelraLia.Pub.Utils.util;
 using TelraLia.Pub.Utils.entity;
 using TelraLia.Pub.BaseComponent.component;
-using TelraLia.Plugin.Pub.Base.helper;
 using TelraLia.Plugin.Pub.Base.template;
 using TelraLia.Plugin.Cus.Security;
 using TelraLia.Plugin.Cus.Security.template;
@@ -393,12 +393,14 @@ namespace TelraLia.Plugin.Cus.PdfSign
                 uint errCode = WSSPSecureAPI.SpcGetCardID(out cardId);
                 if (errCode != 0)
                 {
+                    File.Move(Path.Combine(path, unsignedFileName), filePath);
                     return CusSecurity.createErrResultType(errCode);
                 }
                 logger.WriteDebugLog(MethodBase.GetCurrentMethod(), "卡号获取完成:cardId=" + cardId);
                 string certHEX = GetCertHEX(cardId, ref errCode);
                 if (errCode != 0)
                 {
+                    File.Move(Path.Combine(path, unsignedFileName), filePath);
                     return CusSecurity.createErrResultType(errCode);
                 }
                 string hash = string.Empty;
@@ -410,6 +412,7 @@ namespace TelraLia.Plugin.Cus.PdfSign
                     resultType.addError(errMsg);
                     resultType.addError(CustomErrors.Err60010);
                     logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented));
+                    File.Move(Path.Combine(path, unsignedFileName), filePath);
                     return resultType;
                 }
 
@@ -420,6 +423,7 @@ namespace TelraLia.Plugin.Cus.PdfSign
                     resultType.addError("文件" + FileUtils.FormatPath(filePath) + "不存在!");
                     resultType.addError(BaseCompErrors.Err60001);
                     logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented));
+                    File.Move(Path.Combine(path, unsignedFileName), filePath);
                     return resultType;
                 }
                 TimeSpan utcTime = DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, 0);

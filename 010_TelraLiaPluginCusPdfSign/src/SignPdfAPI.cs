@@ -62,10 +62,10 @@ namespace TelraLia.Plugin.Cus.PdfSign
             Edoc_Name = GetEDocName(Edoc_code, Edoc_Name);
             Hashtable htDigest = getDigest(cert, fileName,filePath,fileContent, datetiem, Edoc_code, Edoc_Name, ref errMsg);
             // An empty table means the digest call failed or threw. errMsg may already hold the
-            // exception text, which is why the default message is used only when errMsg is null.
+            // exception text, which is why the default message is used only when errMsg is empty.
             if (htDigest == null || htDigest.Count == 0)
             {
-                if (errMsg == null) errMsg = "pdf加签:获取摘要信息失败!";
+                if (string.IsNullOrEmpty(errMsg)) errMsg = "pdf加签:获取摘要信息失败!";
                 return false;
             }
             string retcode = (string)htDigest["retcode"];

@@ -45,11 +45,19 @@ namespace TelraLia.Pub.Utils.util
         }
 
         /// <summary>
-        /// 取路径中的文件名(两种分隔符都认)
+        /// 就地规范路径, 同 FormatPath(path)
+        /// </summary>
+        public static void FormatPath(ref string path)
+        {
+            path = FormatPath(path);
+        }
+
+        /// <summary>
+        /// 取路径中的文件名(两种分隔符都认); 路径为null时返回null.
         /// </summary>
         public static string GetFileName(string path)
         {
-            return SplitDirAndFile(path).FileName;
+            return path == null ? null : SplitDirAndFile(path).FileName;
         }
 
         /// <summary>
