@@ -24,5 +24,13 @@ namespace MITEVEX.AppInit
             // against this view model.
             DataContext = vm;
         }
+
+        /// <summary>
+        /// 显示时开始初始化流程 (检查客户端ID, 然后转到登录页).
+        /// </summary>
+        private void UserControl_Loaded(object sender, RoutedEventArgs e)
+        {
+            ((AppInitViewModel)DataContext).InitStartFlowCommand.Execute();
+        }
     }
 }

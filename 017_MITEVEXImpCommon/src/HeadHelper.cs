@@ -1,7 +1,6 @@
 using Microsoft.Practices.ServiceLocation;
 using System.Dynamic;
 using MITEVEX.Imp.Common.Helper;
-using MITEVEX.Util;
 using Newtonsoft.Json.Linq;
 using System.Xml.Linq;
 
@@ -17,8 +16,8 @@ namespace MITEVEX.Imp.Common
             // The data layer is looked up by the name "DataLayer" and used as dynamic, so a
             // missing User or XmlInfo member fails only at run time.
             dynamic xmlInfo = ServiceLocator.Current.GetInstance<DynamicObject>("DataLayer");
-            var xmlDE = XElementHelper.AsDE((XElement)xmlInfo.User.XmlInfo);
-            var pack = XElementHelper.NewRoot();
+            dynamic xmlDE = XElementHelper.AsDE((XElement)xmlInfo.User.XmlInfo);
+            dynamic pack = XElementHelper.NewRoot();
 
             // userId and platId come from accountVO in the account XML.
             pack.userId = (string)xmlDE.accountVO.accountName;

@@ -95,6 +95,9 @@ namespace MITEVEX.Imp.Common
                 {
                     xsdFilePath = Path.Combine(moduleFolderPath, xsdFilePath);
                 }
+                // Still relative to the working directory; made absolute because Mono maps the
+                // backslashes (MONO_IOMAP) of absolute paths only.
+                xsdFilePath = Path.Combine(Environment.CurrentDirectory, xsdFilePath);
                 if (File.Exists(xsdFilePath))
                 {
                     // A null target namespace makes the schema set take it from the XSD file

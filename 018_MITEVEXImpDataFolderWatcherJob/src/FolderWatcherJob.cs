@@ -6,6 +6,7 @@ using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.SW.Common;
 using Microsoft.SW.Common.LoggerUtility;
+using LoggerUtility = Microsoft.SW.Common.LoggerUtility;
 using Microsoft.SW.Event;
 using Microsoft.SW.Event.StatusBar;
 using Microsoft.SW.Event.Task;
@@ -109,7 +110,7 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
                 string userPin = "";
                 // userPin is filled in by the configuration service. It is used only when
                 // LoginInfo.UserPin is null.
-                FormSetting formSetting = (configurationService.GetJobConfiguration(this.FormSettingSystemId, ref userPin));
+                FormSetting formSetting = (configurationService.GetJobConfiguration(this.FormSettingSystemId, out userPin));
                 if (formSetting == null)
                 {
                     LoggerUtility.LogHelper.Log<FolderWatcherJob>(string.Format("无法读取到配置项：{0}", this.FormSettingSystemId), LogCategory.Error);
@@ -134,6 +135,8 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
                     this.CheckAndCreateFolder(formSetting.TempBox);
                 }
                 /////***************  开启并行处理  ***********//////
+                // Progress counts this run's files only.
+                this.sendReslovedNum = 0;
                 var sourceFiles = Directory.GetFiles(formSetting.OutBox, "*.*");
                 if (sourceFiles == null || sourceFiles.Length == 0)
                 {
@@ -446,7 +449,7 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
             }
             ///< 发送数据
             XElement eleOriginalResponse = null;
-            ele = formProcessor.Step6_Send_Required(ele, context, ref eleOriginalResponse);
+            ele = formProcessor.Step6_Send_Required(ele, context, out eleOriginalResponse);
             LoggerUtility.LogHelper.Log<FolderWatcherJob>(context.Header.CopMsgId + "：第6步：报文发送——结束。", LogCategory.Trace);
             ///< 发送数据通过。接下来进行字段校验。
             ShowStepStatus("报文发送", ele);
@@ -498,7 +501,7 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
                 }
                 else
                 {
-                    string failmsg = XElementHelper.AsDE(ele).failInfo;
+                    string failmsg = ((dynamic)XElementHelper.AsDE(ele)).failInfo;
                     ShowStatus(string.Format("{0} is fail, {1}", step, failmsg));
                 }
             }
@@ -534,9 +537,8 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
                 bool hasOriRawMessage = File.Exists(context.RawMessageFileName);
                 if (hasOriRawMessage)
                 {
-                    // The time part uses "hh", a 12-hour clock. Example: a.xml becomes
-                    // a_<yyyyMMddhhmmssfff>.xml, where 2 PM and 2 AM both write "02".
-                    newBackupFileName = Path.GetFileNameWithoutExtension(context.RawMessageFileName) +"_"+dtNow.ToString("yyyyMMddhhmmssfff")+ Path.GetExtension(context.RawMessageFileName);
+                    // Example: a.xml becomes a_<yyyyMMddHHmmssfff>.xml (24-hour clock).
+                    newBackupFileName = Path.GetFileNameWithoutExtension(context.RawMessageFileName) +"_"+dtNow.ToString("yyyyMMddHHmmssfff")+ Path.GetExtension(context.RawMessageFileName);
                 }
                 //发送错误后移动原始报文文件到错误目录
                 if (flag == "0" & hasOriRawMessage && !string.IsNullOrEmpty(context.FailBoxPath) && Directory.Exists(context.FailBoxPath))
@@ -606,7 +608,7 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
             // Example: InBox\Successed_a(MsgType_FunctionCode)_<timestamp>.xml. cleanFileName is
             // built from CopMsgId, which is either the header value or the original path.
             var savePath =string.Format(strResource,setting.InBox, cleanFileName, context.Header.MsgType, context.Header.FunctionCode,
-                string.Format("{0}", DateTime.Now.ToString("yyyyMMddhhmmssfff")));
+                string.Format("{0}", DateTime.Now.ToString("yyyyMMddHHmmssfff")));
             ele.Save(savePath);
             // The indexer set adds the key if it is missing, so a later read does not fail.
             IsMove[context.RawMessageFileName] = true;
@@ -629,7 +631,7 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
             // Example: SystemId "ABC" gives the type "MITEVEX.Imp.Models.ABCEnumMsgType,
             // MITEVEX.Imp.Models". Enum.IsDefined compares the name case-sensitively. It throws
             // if the type cannot be found, and that exception is caught only by ToExecute.
-            Type msgTypeEnum = Type.GetType("SW.Imp.Models." + systemID + "EnumMsgType" + "," + "SW.Imp.Models");
+            Type msgTypeEnum = Type.GetType("MITEVEX.Imp.Models." + systemID + "EnumMsgType" + "," + "MITEVEX.Imp.Models");
             return Enum.IsDefined(msgTypeEnum, msgType);
         }
         //显示发送总数与已回执数

@@ -85,7 +85,7 @@ namespace MITEVEX.Imp.DECFormProcessor
             try
             {
                 //执行业务编码
-                var resultJson = EdocRealation.PreProcess(ele.AsDE(), context.TempPath, GetEdocId, clientID);
+                dynamic resultJson = EdocRealation.PreProcess(ele.AsDE(), context.TempPath, GetEdocId, clientID);
                 // Any resultFlag other than "1" is handed back as the response, and the later
                 // steps do not run.
                 if ((string)resultJson?.resultFlag != "1")
@@ -129,7 +129,7 @@ namespace MITEVEX.Imp.DECFormProcessor
         public override XElement Step5_MsgConvert_Required(XElement ele, FormContext context)
         {
             LogHelper.Log<DECSaveFormProcessor>(context.Header.CopMsgId + "：第5步：报文拼装——开始。");
-            // The format match here ignores case, but step 7 compares against "json" exactly.
+            // The format match ignores case, here and in step 7.
             if (context.Format2Server.ToLower() == "xml")
             {
                 //报文拼装——Xml标准报文
@@ -192,7 +192,7 @@ namespace MITEVEX.Imp.DECFormProcessor
             XElement resultJson;
             if (result != null)
             {
-                var resultEle = result.AsDE();
+                dynamic resultEle = result.AsDE();
                 try
                 {
                     if ((string)resultEle.resultFlag == "1")
@@ -239,7 +239,7 @@ namespace MITEVEX.Imp.DECFormProcessor
                 if (context.IsHasPDF)
                 {
                     // In JSON mode the attached files are not updated after saving.
-                    if (context.Format2Server == "json")
+                    if (context.Format2Server.ToLower() == "json")
                     {
                         return resultEle;
                     }
@@ -272,7 +272,7 @@ namespace MITEVEX.Imp.DECFormProcessor
             // The template declares every header element up front so that the dynamic assignments
             // below have elements to fill. The signature is always sent empty, and data carries
             // the body as a string.
-            var header = XElement.Parse(@"
+            dynamic header = XElement.Parse(@"
                <root>
                 <msgType/>
                 <userId/>

@@ -176,7 +176,8 @@ namespace MITEVEX.Imp.FileUpload
                 { "replace", replace },
                 { "sysname", systemId },
                 { "datasize", (uploadFile.Length - uploadOffset).ToString() },
-                { "filesize", uploadFile.Length.ToString() }
+                { "filesize", uploadFile.Length.ToString() },
+                { "offset", uploadOffset.ToString() }
             };
             LogHelper.Log<FileUpload>(string.Format("Upload->协议头Headers: name:{0} | hash:{1} | sysname:{2} | filesize:{3} | offset:{4}", filename, hashString.ToString(), systemId, uploadFile.Length, uploadOffset));
             var context = new Dictionary<string, string>();
@@ -184,6 +185,8 @@ namespace MITEVEX.Imp.FileUpload
             {
                 using (FileStream fileStream = uploadFile.OpenRead())
                 {
+                    // A resumed upload sends only the bytes after the offset the server holds.
+                    fileStream.Seek(uploadOffset, SeekOrigin.Begin);
                     // The response body is disposed unread. The outcome comes only from the
                     // response headers that Send fills into context.
                     using (var stream = communicationService.Send<Stream>(systemId, "SW.Imp.FileUpload", fileStream, httpHeaders, ref context)) { }

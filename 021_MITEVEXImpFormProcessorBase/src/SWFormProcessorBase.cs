@@ -1,6 +1,5 @@
 using Microsoft.Practices.ServiceLocation;
 using Microsoft.SW.Common.LoggerUtility;
-using MITEVEX.Common.CommonHelper;
 using MITEVEX.Imp.Common.Helper;
 using MITEVEX.Imp.IFormProcessor;
 using MITEVEX.Imp.Models;
@@ -40,7 +39,7 @@ namespace MITEVEX.Imp.FormProcessorBase
             // Schemas are looked up by message type, such as "<MsgType>.xsd". A module subfolder
             // is used only when ModuleFolderName is set. The element's default namespace is passed
             // as the schema target.
-            var result = XElementHelper.AsDE(XSDValidator.Validate(ele, schemaManageFileName, string.IsNullOrEmpty(ModuleFolderName) ? null : string.Format("modules\\{0}", ModuleFolderName), schemaUri));
+            dynamic result = XElementHelper.AsDE(XSDValidator.Validate(ele, schemaManageFileName, string.IsNullOrEmpty(ModuleFolderName) ? null : string.Format("modules\\{0}", ModuleFolderName), schemaUri));
             // code "0" means the message is valid. Any other value is treated as failure.
             string code = result.code;
             string msg = result.msg;
@@ -231,7 +230,7 @@ namespace MITEVEX.Imp.FormProcessorBase
 
             return originalText;
         }
-        protected XElement ErrRespons(string resultFlag, string failCode, string failInfo, string retData)
+        protected XElement ErrRespons(string resultFlag, string failCode, string failInfo, string retData = "")
         {
             XElement root = new XElement("Root");
             XElement e_resultFlag = new XElement("resultFlag");

@@ -189,7 +189,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                     // characters invalid in file names become underscores.
                     string bizSeqNo = ToFileNamePart(receipt.Element("BizSeqNo").Value);
                     string fileName = string.Format(pathFormat, context.InBoxPath,
-                        bizSeqNo, DateTime.Now.ToString("yyyyMMddhhmmssfff"));
+                        bizSeqNo, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                     // With a prior send job, each Receipt child's first element is saved as its
                     // own file instead of the whole SWImpRep envelope; without Receipt elements
                     // the envelope is saved below.
@@ -205,7 +205,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                                 // one BizSeqNo get the same name and the later save overwrites the
                                 // earlier.
                                 fileName = string.Format(pathFormat, context.InBoxPath,
-                                    bizSeqNo, DateTime.Now.ToString("yyyyMMddhhmmssfff"));
+                                    bizSeqNo, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                                 XElement content = item.FirstNode as XElement;
                                 if (content != null)
                                 {

@@ -213,7 +213,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                     var filePath = @"{0}\Receipt_{1}_{2}.xml";
                     // The file name is built from the inbox folder, the cleaned BizSeqNo and the
                     // current time down to milliseconds.
-                    var filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddhhmmssfff")));
+                    var filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddHHmmssfff")));
                     if (context.HasSendBeforeJob && context.SendBeforeEnable && receipt != null)
                     {
                         int? rCount = receipt.Element("RetData")?.Elements("Receipt")?.Count();
@@ -227,7 +227,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                         {
                             foreach (var item in receipt.Element("RetData").Elements("Receipt"))
                             {
-                                filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddhhmmssfff")));
+                                filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddHHmmssfff")));
 
                                 XElement recipt = item.FirstNode as XElement;
                                 if (recipt != null)

@@ -599,7 +599,7 @@ namespace MITEVEX.Imp.Models
         /// <param name="failInfo"></param>
         /// <param name="retData"></param>
         /// <returns></returns>
-        public XElement ErrRespons(string resultFlag, string failCode, string failInfo, string retData)
+        public XElement ErrRespons(string resultFlag, string failCode, string failInfo, string retData = "")
         {
             // Builds the failure reply as a flat Root element with four children in a fixed order:
             // resultFlag, failCode, failInfo, retData.
@@ -693,7 +693,30 @@ namespace MITEVEX.Imp.Models
         C142,
         C143,
         C15,
-        C16
+        C16,
+        /// <summary>
+        /// Named codes of the batch-import steps, placed after C16 so the numbers above stay as
+        /// they are; only their names travel, as failCode text.
+        /// </summary>
+        _11,
+        CheckFormatFail,
+        HeadMsgTypeCheckFail,
+        XMLConvertError,
+        SendFailed,
+        SYSTEM,
+        ConnectInterfaceTimeOver,
+        GetEdocIdsError,
+        CardPinError,
+        PdfFileNotExist,
+        PdfFileSizeOver,
+        PdfFileCheck,
+        PdfFileBlankOrResolution,
+        PdfFileSignEnvError,
+        PdfFileSign,
+        PdfFileSignError,
+        PdfFileSignClearError,
+        PdfFileUpdate,
+        PdfFileUpdateError
     };
 
     /// <summary>

@@ -96,6 +96,14 @@ namespace MITEVEX.Imp.Models
         [Description("JSON类型")]
         json = 0,
         [Description("XML类型")]
-        xml = 1
+        xml = 1,
+        /// <summary>
+        /// The spellings XML and Xml are compared by name, ignoring case, against RetFormat; their
+        /// own values keep xml.ToString() giving "xml".
+        /// </summary>
+        [Description("XML类型")]
+        XML = 2,
+        [Description("XML类型")]
+        Xml = 3
     }
 }

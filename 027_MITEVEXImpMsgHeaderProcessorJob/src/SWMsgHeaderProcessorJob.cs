@@ -98,9 +98,8 @@ namespace MITEVEX.Imp.MsgHeaderProcessorJob
                 Directory.CreateDirectory(failDirectory);
 
             // The timestamp suffix keeps repeated failures of the same file name from colliding in
-            // the dated folder; "hh" is a 12-hour clock, so morning and afternoon times share
-            // values.
-            string failPath = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(srcPath), DateTime.Now.ToString("yyyyMMddhhmmssfff"), Path.GetExtension(srcPath));
+            // the dated folder.
+            string failPath = string.Format("{0}_{1}{2}", Path.GetFileNameWithoutExtension(srcPath), DateTime.Now.ToString("yyyyMMddHHmmssfff"), Path.GetExtension(srcPath));
             // The move happens before the response is written, so a failure while writing the XML
             // still leaves the message out of TempBox and it is not retried.
             File.Move(srcPath, Path.Combine(failDirectory, failPath));
@@ -110,7 +109,7 @@ namespace MITEVEX.Imp.MsgHeaderProcessorJob
                 XElement errMsg = new FailMessageModel().ErrRespons("0", FailCodeEnum.XMLConvertError.ToString(), "报文格式有误，此报文在舱单报文预处理时发生异常，请确认格式或放置的目录是否正确!\n" + errorMsg);
                 // The response name uses the same millisecond timestamp format but is computed
                 // separately, so it need not match the moved file's suffix.
-                string failMsgPath = string.Format("{0}\\Failed_{1}{2}.xml", inBox, Path.GetFileNameWithoutExtension(srcPath), DateTime.Now.ToString("yyyyMMddhhmmssfff"));
+                string failMsgPath = string.Format("{0}\\Failed_{1}{2}.xml", inBox, Path.GetFileNameWithoutExtension(srcPath), DateTime.Now.ToString("yyyyMMddHHmmssfff"));
                 errMsg.Save(failMsgPath);
             }
             catch (Exception ex)

@@ -243,7 +243,7 @@ namespace MITEVEX.Imp.RetProcessorJob
                 }
                 else
                 {
-                    string failInfo = ele.AsDE().failInfo;
+                    string failInfo = ((dynamic)ele.AsDE()).failInfo;
                     ShowStatus(string.Format("{0} is fail, {1}", step, failInfo));
                     return false;
                 }

@@ -212,6 +212,7 @@ namespace MITEVEX.Module.Core
                     //如果参数信息中没有该表格
                     if (!dicParamInfo.ContainsKey(tableName))
                     {
+                        EncodeOrDecodeXmlData(result, false);
                         dicParamData[tableName] = result;
                         return result;
                     }

@@ -12,7 +12,7 @@ namespace TelraLia.Plugin.Cus.Security
     /// <summary>
     /// 海关卡安全插件(HandlerSetting 键 "security_"): 用海关卡(SPSecureAPI)签名, 并供其他插件生成卡的错误结果.
     /// </summary>
-    public class CusSecurity
+    public partial class CusSecurity
     {
         private static LoggerHelper logger = new LoggerHelper("CusSecurityPlugin");
 

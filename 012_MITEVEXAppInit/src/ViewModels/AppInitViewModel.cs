@@ -12,6 +12,7 @@ using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.Dynamic;
 using System.Windows;
+using ITerminalSerivces = SW.ITerminalSerivces;
 
 namespace MITEVEX.AppInit.ViewModels
 {

@@ -7,6 +7,7 @@ using System.ComponentModel.Composition;
 using System.Linq;
 using System.Windows;
 using System.Windows.Input;
+using ITerminalSerivces = SW.ITerminalSerivces;
 
 namespace MITEVEX.AppInit.ViewModels
 {

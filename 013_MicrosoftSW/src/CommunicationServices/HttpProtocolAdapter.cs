@@ -13,6 +13,7 @@ using Microsoft.SW.Common.LoggerUtility;
 using Microsoft.SW.Common.JsonUtility;
 using Microsoft.SW.Event.CommunicationServices;
 using Microsoft.SW.Event;
+using Microsoft.SW.Frame;
 using System.IO;
 
 namespace Microsoft.SW.CommunicationServices
@@ -191,7 +192,7 @@ namespace Microsoft.SW.CommunicationServices
             }
             catch (Exception e)
             {
-                LogHelper.Log<CommunicationService>(string.Format("调用{0}服务端接口发生异常：{1}", reqUri, e.ToString()), LogCategory.EXCEPTION);
+                LogHelper.Log<CommunicationService>(string.Format("调用{0}服务端接口发生异常：{1}", reqUri, e.ToString()), LogCategory.Exception);
             }
             return null;
         }

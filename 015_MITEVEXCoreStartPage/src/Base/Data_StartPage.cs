@@ -212,10 +212,14 @@ namespace MITEVEX.Core.StartPage.Base
                 ITerminalService TerminalService = ServiceLocator.Current.GetInstance<ITerminalService>("TerminalService");
                 string reVal = TerminalService.SetFavorites(((dynamic)UserInfo).data.accountName, pl.ToArray());
                 // Files are written only when the service answers exactly "1". Any other answer
-                // still returns true, and the in-memory change is dropped.
+                // returns false, and the in-memory change is dropped.
                 if (!string.IsNullOrWhiteSpace(reVal) && reVal.Equals("1"))
                 {
                     xmlWriter(data);
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch (Exception ex)

@@ -416,8 +416,8 @@ namespace MITEVEX.Core.StartPage.ViewModels
                     return false;
                 }
 
-                List<Plugin> savedPluginlist = this.PluginData;
-                List<Plugin> savedFavoriteList = this.FavoriteData;
+                List<Plugin> savedPluginlist = this.PluginData ?? new List<Plugin>();
+                List<Plugin> savedFavoriteList = this.FavoriteData ?? new List<Plugin>();
 
                 // Both lists are refilled in place. The new List copies below then hand the view
                 // new references, so the plain List bindings re-read them.

@@ -10,9 +10,7 @@ using Microsoft.Practices.Prism.Mvvm;
 using Microsoft.Practices.Prism.PubSubEvents;
 using Microsoft.Practices.Prism.Regions;
 
-using MITEVEX.Core.StartPage.Constants;
 using MITEVEX.Core.StartPage.Models;
-using MITEVEX.Core.StartPage.Shell.ToolBar;
 using MITEVEX.Core.StartPage.Views;
 
 namespace MITEVEX.Core.StartPage.ViewModels

@@ -24,6 +24,21 @@ namespace MITEVEX.Core.StartPage.Views
             // model.
             DataContext = vm;
         }
+
+        private void Areaname_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((StartPageViewModel)DataContext).SelectAreaCommand.Execute(Areaname);
+        }
+
+        private void FavoriteList_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((StartPageViewModel)DataContext).SelectFavoriteCommand.Execute(FavoriteList);
+        }
+
+        private void listView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            ((StartPageViewModel)DataContext).SelectPluginCommand.Execute(listView);
+        }
         
         
         

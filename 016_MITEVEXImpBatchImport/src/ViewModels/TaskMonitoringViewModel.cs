@@ -7,7 +7,6 @@ using Microsoft.Practices.Prism.Modularity;
 using MITEVEX.Imp.BatchImport.Base;
 using Microsoft.Practices.Prism.Commands;
 using Microsoft.Practices.ServiceLocation;
-using MITEVEX.Imp.BatchImport.Views;
 using System.Windows;
 using System.Collections;
 using System.Collections.Concurrent;

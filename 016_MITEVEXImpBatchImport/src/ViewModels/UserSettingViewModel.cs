@@ -10,14 +10,12 @@ using Microsoft.Practices.Prism.Commands;
 using System.Data;
 using System.IO;
 using Microsoft.Practices.ServiceLocation;
-using MITEVEX.Imp.BatchImport.Views;
 using System.Windows;
 using System.Collections;
 using System.Windows.Input;
 using MITEVEX.Imp.IJobConfigService;
 using Microsoft.SW.Common;
 using MITEVEX.Interface;
-using Microsoft.SW.Common.StateHelper;
 using MITEVEX.Imp.IJobConfigService.Models;
 
 namespace MITEVEX.Imp.BatchImport.ViewModels

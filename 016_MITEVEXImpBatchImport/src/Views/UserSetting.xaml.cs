@@ -7,7 +7,6 @@ using Microsoft.Practices.Prism.Regions;
 using System.Windows.Media.Animation;
 using Microsoft.Practices.ServiceLocation;
 using MITEVEX.Imp.BatchImport.ViewModels;
-using MITEVEX.Imp.BatchImport.Controls;
 
 namespace MITEVEX.Imp.BatchImport.Views
 {

@@ -33,7 +33,8 @@ namespace MITEVEX.Imp.MsgHeaderProcessor.Impl
             else
             {
                 //直接转移文件，并且修改名称为msgFileName
-                File.Move(srcFilePath, CombineInTargetDirectory(targetPath, msgFileName));
+                // The extension stays the source's, so a standard zip stays a zip.
+                File.Move(srcFilePath, CombineInTargetDirectory(targetPath, Path.GetFileNameWithoutExtension(msgFileName) + Path.GetExtension(srcFilePath)));
                 return true;
             }
         }

@@ -35,19 +35,18 @@ namespace MITEVEX.Imp.MsgHeaderProcessor.Impl
         /// </summary>
         public bool SaveFile(XElement swMessageDoc, string saveDirectory, string srcMessageFilePath, bool deleteSource)
         {
-            //如果指示需要删除源文件，则删除之
-            if ( deleteSource && File.Exists(srcMessageFilePath))
-            {
-                // The source is deleted before the new document is written, so a failed save
-                // leaves neither file.
-                File.Delete(srcMessageFilePath);
-            }
-
             //获取保存文件路径
             string targetPath = Path.Combine(saveDirectory, Path.GetFileName(srcMessageFilePath));
 
             //保存
             swMessageDoc.Save(targetPath);
+
+            //如果指示需要删除源文件，则删除之
+            if ( deleteSource && File.Exists(srcMessageFilePath))
+            {
+                // Deleted only after a successful save, so a failed save keeps the source.
+                File.Delete(srcMessageFilePath);
+            }
 
             // Always true; failures surface only as exceptions.
             return true;

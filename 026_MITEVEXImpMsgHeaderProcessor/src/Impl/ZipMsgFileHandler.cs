@@ -84,7 +84,7 @@ namespace MITEVEX.Imp.MsgHeaderProcessor.Impl
             //如果指示需要删除源文件，则删除之
             if (deleteSource)
             {
-                // Deletion happens only after a successful save, unlike the xml handler.
+                // Deletion happens only after a successful save.
                 File.Delete(srcMessageFilePath);
             }
             //保存成功

@@ -6,6 +6,7 @@ using System.ComponentModel;
 using Microsoft.SW.ManifestUtility;
 using Microsoft.SW.Common.ClickOnce;
 using Microsoft.Practices.Prism.Logging;
+using Microsoft.SW.Common.LoggerUtility;
 using MITEVEX.Interface;
 using System.ComponentModel.Composition;
 
@@ -110,8 +111,8 @@ namespace Microsoft.SW.ModuleUpdate
             catch (Exception exp)
             {
                 // Errors thrown synchronously by the download call are logged and shown through
-                // FailureDescription.
-                _logger.Log<ModuleUpdateWindow>(exp.ToString(), Category.Exception);
+                // FailureDescription. The window is made with new, so the log comes from the locator.
+                LogHelper.Log<ModuleUpdateWindow>(exp.ToString(), LogCategory.Exception);
                 this.FailureDescription = exp.Message;
                 this.Close();
                 return;
@@ -140,8 +141,9 @@ namespace Microsoft.SW.ModuleUpdate
         {
             //显示下载文件结束信息
             this.lblSecond.Content = "下载完成。";
-            // Set without checking e.Error or e.Cancelled, so any completion reads as success.
-            this.IsUpdateSuccess = true;
+            // A failed or cancelled download is no success.
+            this.IsUpdateSuccess = e.Error == null && !e.Cancelled;
+            if (e.Error != null) this.FailureDescription = e.Error.Message;
             this.Close();
         }
 

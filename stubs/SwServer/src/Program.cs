@@ -22,6 +22,7 @@ namespace SwServer
                 return 2;
             }
 
+            BizRoutes.Register(Routes.All);
             HttpServer server = new HttpServer(port, Routes.All);
             server.Start();
             Console.WriteLine("SwServer listening on http://127.0.0.1:{0}/, data in {1}", port, HttpServer.DataDir);

@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.ComponentModel.Composition;
 using Microsoft.Practices.ServiceLocation;
-using Microsoft.Practices.Unity;
 using Microsoft.Practices.Prism.Modularity;
 using Microsoft.Practices.Prism.Regions;
 using Microsoft.Practices.Prism.Commands;
@@ -35,9 +34,12 @@ namespace MITEVEX.Module.Core.Base
         }
 
 
+        private static bool readErrorShown;
+
         /// <summary>
-        /// Reads the file on every call. On any failure it shows the exception and returns null;
-        /// the caller's property access then throws and its catch returns false.
+        /// Reads the file on every call. On any failure it shows the exception (once, although a
+        /// toolbar binds six keys) and returns null; the caller's property access then throws and
+        /// its catch returns false.
         /// </summary>
         private static KeyList getData()
         {
@@ -54,7 +56,11 @@ namespace MITEVEX.Module.Core.Base
             }
             catch (Exception e)
             {
-                MessageBox.Show(e.ToString());
+                if (!readErrorShown)
+                {
+                    readErrorShown = true;
+                    MessageBox.Show(e.ToString());
+                }
             }
 
             return keyList;

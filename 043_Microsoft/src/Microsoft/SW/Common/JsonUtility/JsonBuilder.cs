@@ -123,7 +123,7 @@ namespace Microsoft.SW.Common.JsonUtility
                 var propValue = prop.GetValue(obj, null);
                 value = propValue == null ? "" : propValue.ToString();
 
-                sb.Append(string.Format("{0}={1}&", prop.Name, value));
+                sb.Append(string.Format("{0}={1}&", Uri.EscapeDataString(prop.Name), Uri.EscapeDataString(value)));
             }
             // Removes the trailing '&'; e.g. {A=1,B=null} gives "?A=1&B=".
             if (sb.Length > 0)

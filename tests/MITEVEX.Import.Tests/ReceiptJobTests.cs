@@ -1,0 +1,40 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Xunit;
+using static MITEVEX.Import.Tests.ClientFixture;
+using static MITEVEX.Import.Tests.Messages;
+
+namespace MITEVEX.Import.Tests
+{
+    /// <summary>The receipt job ("Receive-DEC") fetching the receipts of what was saved.</summary>
+    [Collection("client")]
+    public class ReceiptJobTests
+    {
+        private readonly ClientFixture client;
+
+        public ReceiptJobTests(ClientFixture client)
+        {
+            this.client = client;
+        }
+
+        [Fact]
+        public void ReceiptsOfSavedDeclarationsAreWrittenToInBoxAndCounted()
+        {
+            Directory.CreateDirectory(Box("DEC", "OutBox"));
+            DecEnvelope("DecForReceipt").Save(Path.Combine(Box("DEC", "OutBox"), "DecForReceipt.xml"));
+            Assert.True(client.Run("Send-DEC", () => Files("DEC", "InBox", "Successed_DecForReceipt*").Length == 1));
+            string bizKey = XElement.Load(Files("DEC", "InBox", "Successed_DecForReceipt*").Single()).Element("retData").Value;
+
+            Assert.True(client.Run("Receive-DEC", () => Files("DEC", "InBox", "Receipt_" + bizKey + "_*").Length == 1));
+
+            var receipt = XElement.Load(Files("DEC", "InBox", "Receipt_" + bizKey + "_*").Single());
+            Assert.Equal("SWImpRep", receipt.Name.LocalName);
+            Assert.Equal(new[] { "1", bizKey, "dec" }, new[] { "ResultFlag", "BizSeqNo", "BizType" }.Select(n => receipt.Element(n).Value));
+            Assert.Contains(bizKey, receipt.Element("RetData").Element("Receipt").Value);
+            var wrapper = client.Monitor.JobsWithKey["Receive-DEC"];
+            Assert.True(WaitFor(() => wrapper.ResolvedNum == Files("DEC", "InBox", "Receipt_*").Length, 10));
+            Assert.Equal(Files("DEC", "InBox", "Successed_*").Length, wrapper.TotalNum);
+        }
+    }
+}
