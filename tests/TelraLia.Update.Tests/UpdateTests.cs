@@ -105,9 +105,13 @@ namespace TelraLia.Tests
         public void Update_WithChanges_UpdaterAppliesFilesAndComponentRunsAgain()
         {
             var app = CopyProgramFolder();
-            int ws = LocalComponent.FreePort();
+            int ws = LocalComponent.FreePort(), wss;
+            do
+            {
+                wss = LocalComponent.FreePort();
+            } while (wss == ws);
             var setting = app + "conf/Setting.xml";
-            File.WriteAllText(setting, File.ReadAllText(setting).Replace("61231", LocalComponent.FreePort().ToString()).Replace("61232", ws.ToString()));
+            File.WriteAllText(setting, File.ReadAllText(setting).Replace("61231", wss.ToString()).Replace("61232", ws.ToString()));
             File.WriteAllText(app + "changed.txt", "old");
             File.WriteAllText(app + "removed.txt", "old");
             UpdateServer.Manifest(app + "AutoUpdate.xml", 1, UpdateServer.Unit(app, "changed.txt"), UpdateServer.Unit(app, "removed.txt"));
