@@ -38,11 +38,12 @@ namespace MITEVEX.Communication.Tests
     {
         public const string Account = "8800000001";
 
-        private readonly Process server;
+        private readonly SwServerFixture server = new SwServerFixture();
 
-        private readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
-
-        public readonly int Port = LocalComponent.FreePort();
+        public int Port
+        {
+            get { return server.Port; }
+        }
 
         public readonly CompositionContainer Container;
 
@@ -59,29 +60,6 @@ namespace MITEVEX.Communication.Tests
         public ClientFixture()
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
-            if (Directory.Exists(Path.Combine(folder, "data")))
-            {
-                Directory.Delete(Path.Combine(folder, "data"), true);
-            }
-            bool mono = Type.GetType("Mono.Runtime") != null;
-            string exe = Path.Combine(folder, "SwServer.exe");
-            server = new Process();
-            server.StartInfo = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + Port)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            server.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Enqueue(e.Data); };
-            server.ErrorDataReceived += (s, e) => { if (e.Data != null) lines.Enqueue(e.Data); };
-            server.Start();
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            for (int i = 0; i < 400 && !lines.Any(l => l.Contains("listening on")); i++)
-            {
-                Thread.Sleep(50);
-            }
-
             SetConfig("Routing.xml", x => x.Descendants("Item").Single(i => (string)i.Attribute("Name") == "Port").SetAttributeValue("Value", Port));
             SetConfig("Transactions.xml", x => x.Descendants("Transaction").Single(t => (string)t.Attribute("Id") == "SW.WSS.Local")
                 .Descendants("Par").Single(p => (string)p.Attribute("Name") == "BaseAddress").SetAttributeValue("Value", "ws://127.0.0.1:" + LocalComponent.Port));
@@ -126,11 +104,6 @@ namespace MITEVEX.Communication.Tests
 
         public void Dispose()
         {
-            if (!server.HasExited)
-            {
-                server.Kill();
-            }
-            server.WaitForExit(5000);
             server.Dispose();
         }
     }

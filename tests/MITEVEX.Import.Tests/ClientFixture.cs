@@ -43,11 +43,12 @@ namespace MITEVEX.Import.Tests
     {
         public const string Pin = "88888888";
 
-        private readonly Process server;
+        private readonly SwServerFixture server = new SwServerFixture();
 
-        private readonly ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
-
-        public readonly int Port = LocalComponent.FreePort();
+        public int Port
+        {
+            get { return server.Port; }
+        }
 
         public readonly CompositionContainer Container;
 
@@ -65,27 +66,8 @@ namespace MITEVEX.Import.Tests
 
         public ClientFixture()
         {
-            if (Directory.Exists(Path.Combine(Folder, "data")))
-            {
-                Directory.Delete(Path.Combine(Folder, "data"), true);
-            }
             // the client runs in its folder (the XSDs are read from modules\BatchImport\XSD there)
             Environment.CurrentDirectory = Folder;
-            bool mono = Type.GetType("Mono.Runtime") != null;
-            string exe = Path.Combine(Folder, "SwServer.exe");
-            server = new Process();
-            server.StartInfo = new ProcessStartInfo(mono ? "mono" : exe, (mono ? "\"" + exe + "\" " : "") + Port)
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            server.OutputDataReceived += (s, e) => { if (e.Data != null) lines.Enqueue(e.Data); };
-            server.ErrorDataReceived += (s, e) => { if (e.Data != null) lines.Enqueue(e.Data); };
-            server.Start();
-            server.BeginOutputReadLine();
-            server.BeginErrorReadLine();
-            WaitFor(() => lines.Any(l => l.Contains("listening on")), 20);
 
             SetConfig("Routing.xml", x => x.Descendants("Item").Single(i => (string)i.Attribute("Name") == "Port").SetAttributeValue("Value", Port));
             SetConfig("Transactions.xml", x => x.Descendants("Transaction").Single(t => (string)t.Attribute("Id") == "SW.WSS.Local")
@@ -205,11 +187,6 @@ namespace MITEVEX.Import.Tests
             {
                 job.IsStartedJob = false;
             }
-            if (!server.HasExited)
-            {
-                server.Kill();
-            }
-            server.WaitForExit(5000);
             server.Dispose();
         }
     }

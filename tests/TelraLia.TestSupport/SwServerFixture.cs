@@ -3,15 +3,14 @@ using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
-using TelraLia.Tests;
 
-namespace TelraLia.Plugin.FileUpload.Tests
+namespace TelraLia.Tests
 {
     /// <summary>
-    /// The upload server stand-in SwServer.exe (copied beside the tests) started as a process on a free
-    /// loopback port; its console lines are kept. Its data folder is data\ beside the tests.
+    /// The business and upload server stand-in SwServer.exe (copied beside the tests) started as a process
+    /// on a free loopback port; its console lines are kept. Its data folder, data\ beside the tests, is
+    /// started fresh.
     /// </summary>
     public sealed class SwServerFixture : IDisposable
     {
@@ -33,7 +32,6 @@ namespace TelraLia.Plugin.FileUpload.Tests
 
         public SwServerFixture()
         {
-            UseTestFolderAsBase();
             if (Directory.Exists(DataDir))
             {
                 Directory.Delete(DataDir, true);
@@ -53,23 +51,6 @@ namespace TelraLia.Plugin.FileUpload.Tests
             process.BeginOutputReadLine();
             process.BeginErrorReadLine();
             WaitForLine(l => l.Contains("listening on"));
-        }
-
-        /// <summary>
-        /// The test host's BaseDirectory is not the tests' folder (xunit appDomain "denied": the test host's
-        /// own folder, and the tests are run from a shadow copy; in an AppDomain under Mono: the folder without
-        /// its trailing separator), but the local
-        /// component reads HandlerSetting.xml, conf\ and the plug-ins from BaseDirectory + name, as the
-        /// installed program does from its folder. Under Mono the domain's setup can be pointed there.
-        /// </summary>
-        private static void UseTestFolderAsBase()
-        {
-            string folder = Path.GetDirectoryName(new Uri(typeof(SwServerFixture).Assembly.CodeBase).LocalPath) + Path.DirectorySeparatorChar;
-            var setup = typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance);
-            if (setup != null && AppDomain.CurrentDomain.BaseDirectory != folder)
-            {
-                ((AppDomainSetup)setup.GetValue(AppDomain.CurrentDomain)).ApplicationBase = folder;
-            }
         }
 
         public string WaitForLine(Func<string, bool> match, int timeoutMs = 20000)
