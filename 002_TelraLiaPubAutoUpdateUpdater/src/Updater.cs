@@ -188,7 +188,7 @@ namespace TelraLia.Pub.AutoUpdate.Updater
                          && !"TelraLia.Pub.AutoUpdate.Updater.exe.config".Equals(fileUnit.FileRelativePath, StringComparison.CurrentCultureIgnoreCase)
                          && !"ESBasic.dll".Equals(fileUnit.FileRelativePath, StringComparison.CurrentCultureIgnoreCase))
                         {
-                            FileInfo fileInfo = new FileInfo(fileUnit.FileRelativePath);
+                            FileInfo fileInfo = new FileInfo(AppDomain.CurrentDomain.BaseDirectory + fileUnit.FileRelativePath);
                             if (fileInfo.Exists && IsInsideFolder(Directory.GetCurrentDirectory(), fileInfo.FullName))
                             {
                                 if (fileInfo.IsReadOnly)

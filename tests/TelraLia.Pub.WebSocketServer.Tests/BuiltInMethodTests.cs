@@ -35,7 +35,6 @@ namespace TelraLia.Pub.WebSocketServer.Tests
             {
                 client.Next();
                 client.SendMessage("{\"_id\":1,\"_method\":\"log\",\"args\":\"client-log-marker\"}");
-                client.SendMessage("{\"_id\":2,\"_method\":\"info\"}");
                 Assert.Equal("echo", (string)client.Call("echo")["_method"]);
             }
             var dir = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Log", "ClientLog");
@@ -69,6 +68,7 @@ namespace TelraLia.Pub.WebSocketServer.Tests
             Assert.Contains("Err:Base60001", Error(outside));
             var noFile = LocalComponent.Call("getfilepath", new Dictionary<string, object>());
             Assert.Contains("Err:Base50000", Error(noFile));
+            Assert.Contains("Err:Base50000", Error(LocalComponent.Call("getfilepath")));
         }
 
         [Fact]

@@ -83,6 +83,60 @@ namespace TelraLia.Pub.WebSocketServer.Tests
         }
 
         [Fact]
+        public void InfoShowsAndHidesTheWaitingPrompt()
+        {
+            var popup = System.Windows.Forms.Application.OpenForms.OfType<PopupWindow>().Single();
+            using (var client = WsClient.Connect(61232))
+            {
+                client.Next();
+                Assert.Equal("show", (string)client.Call("info", new { text = "正在签名,请稍候..." })["_args"]["Data"][0]["action"]);
+                Assert.True(Until(() => popup.Visible && popup.Controls.OfType<System.Windows.Forms.Label>().Single().Text == "正在签名,请稍候..."));
+                Assert.Equal("hide", (string)client.Call("info", new { action = "hide" })["_args"]["Data"][0]["action"]);
+                Assert.True(Until(() => !popup.Visible));
+            }
+        }
+
+        private static bool Until(Func<bool> condition)
+        {
+            for (var i = 0; i < 40 && !condition(); i++)
+            {
+                Thread.Sleep(250);
+            }
+            return condition();
+        }
+
+        [Fact]
+        public void ExpiredBetaVersionOpensNoPortAndEnds()
+        {
+            using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Renlera\TelraLia"))
+            {
+                key.SetValue("InstallerVer", "3.2.0_beta");
+            }
+            try
+            {
+                using (var app = new ProgramCopy())
+                {
+                    File.WriteAllText(app.Dir + "install.log", "");
+                    File.SetLastWriteTime(app.Dir + "install.log", DateTime.Now.AddDays(-40));
+                    app.Start();
+                    Assert.True(app.WaitForLog("测试版本,已经过期,无法继续使用", 60));
+                    // the user answers the "测试过期" message box
+                    for (var i = 0; i < 30 && !app.Process.WaitForExit(1000); i++)
+                    {
+                        System.Diagnostics.Process.Start("xdotool", "key Return").WaitForExit();
+                    }
+                    Assert.True(app.Process.HasExited);
+                    Assert.False(app.WaitForLog("服务启动成功!", 1));
+                    Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", app.WsPort));
+                }
+            }
+            finally
+            {
+                Microsoft.Win32.Registry.CurrentUser.DeleteSubKeyTree(@"Software\Renlera\TelraLia");
+            }
+        }
+
+        [Fact]
         public void TakenPortLeadsToCheckProcesses()
         {
             var p = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("mono",

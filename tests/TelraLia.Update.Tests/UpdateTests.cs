@@ -104,37 +104,31 @@ namespace TelraLia.Tests
         [Fact]
         public void Update_WithChanges_UpdaterAppliesFilesAndComponentRunsAgain()
         {
-            var app = CopyProgramFolder();
-            int ws = LocalComponent.FreePort(), wss;
-            do
+            using (var app = new ProgramCopy())
             {
-                wss = LocalComponent.FreePort();
-            } while (wss == ws);
-            var setting = app + "conf/Setting.xml";
-            File.WriteAllText(setting, File.ReadAllText(setting).Replace("61231", wss.ToString()).Replace("61232", ws.ToString()));
-            File.WriteAllText(app + "changed.txt", "old");
-            File.WriteAllText(app + "removed.txt", "old");
-            UpdateServer.Manifest(app + "AutoUpdate.xml", 1, UpdateServer.Unit(app, "changed.txt"), UpdateServer.Unit(app, "removed.txt"));
-            Process first = null;
-            try
-            {
+                File.WriteAllText(app.Dir + "changed.txt", "old");
+                File.WriteAllText(app.Dir + "removed.txt", "old");
+                Directory.CreateDirectory(app.Dir + "docs");
+                File.WriteAllText(app.Dir + "docs/old.txt", "old");
+                UpdateServer.Manifest(app.Dir + "AutoUpdate.xml", 1, UpdateServer.Unit(app.Dir, "changed.txt"),
+                    UpdateServer.Unit(app.Dir, "removed.txt"), UpdateServer.Unit(app.Dir, "docs\\old.txt"));
                 using (var server = new UpdateServer(Url))
                 {
                     server.Put("changed.txt", "new");
                     server.Put("added.txt", "added");
                     UpdateServer.Manifest(server.Dir + "AutoUpdate.xml", 2, UpdateServer.Unit(server.Dir, "changed.txt"), UpdateServer.Unit(server.Dir, "added.txt"));
-                    first = Process.Start(new ProcessStartInfo("mono", "\"" + app + "TelraLia.Pub.WebSocketServer.exe\"") { UseShellExecute = false });
+                    app.Start();
 
-                    using (var client = Retry(() => WsClient.Connect(ws)))
+                    using (var client = Retry(() => WsClient.Connect(app.WsPort)))
                     {
                         client.Next();
                         client.SendMessage("{\"_id\":1,\"_method\":\"update\"}");
-                        Assert.True(first.WaitForExit(60000));
+                        Assert.True(app.Process.WaitForExit(60000));
                     }
 
                     var reply = Retry(() =>
                     {
-                        using (var client = WsClient.Connect(ws))
+                        using (var client = WsClient.Connect(app.WsPort))
                         {
                             client.Next(5000);
                             return client.Call("getfilepath", new { file = "added.txt" }, 5000);
@@ -142,44 +136,11 @@ namespace TelraLia.Tests
                     });
 
                     Assert.True((bool)reply["_args"]["Result"]);
-                    Assert.Equal("new", File.ReadAllText(app + "changed.txt"));
-                    Assert.False(File.Exists(app + "removed.txt"));
+                    Assert.Equal("new", File.ReadAllText(app.Dir + "changed.txt"));
+                    Assert.False(File.Exists(app.Dir + "removed.txt"));
+                    Assert.False(File.Exists(app.Dir + "docs/old.txt"));
                 }
             }
-            finally
-            {
-                if (first != null && !first.HasExited)
-                {
-                    first.Kill();
-                }
-                var pid = int.Parse(File.ReadAllLines(app + "pid/WebSocketServer.pid")[0]);
-                if (first == null || pid != first.Id)
-                {
-                    try
-                    {
-                        Process.GetProcessById(pid).Kill();
-                    }
-                    catch (ArgumentException)
-                    {//already gone
-                    }
-                }
-                Thread.Sleep(500);
-                Directory.Delete(app, true);
-            }
-        }
-
-        private static string CopyProgramFolder()
-        {
-            var app = Path.Combine(Path.GetTempPath(), "app-" + Guid.NewGuid().ToString("N")) + Path.DirectorySeparatorChar;
-            foreach (var dir in new[] { "", "conf", "cert" }.Where(d => Directory.Exists(Base + d)))
-            {
-                Directory.CreateDirectory(app + dir);
-                foreach (var f in Directory.GetFiles(Base + dir))
-                {
-                    File.Copy(f, Path.Combine(app + dir, Path.GetFileName(f)));
-                }
-            }
-            return app;
         }
 
         private static T Retry<T>(Func<T> action)

@@ -21,7 +21,7 @@ namespace TelraLia.Pub.WebSocketServer.main
 
         private void Form1_SizeChanged(object sender, EventArgs e)
         {
-            this.notifyIcon.Visible = true;
+            this.notifyIcon.Visible = false;
             this.Hide();
         }
 
@@ -42,14 +42,16 @@ namespace TelraLia.Pub.WebSocketServer.main
             popup.SetInfo("控件正在启动,请稍候...");
             popup.Show();
 
-            WebSocketHandler.Start(this, popup);
+            // Under Mono the recreated window has no handle after Load, and plug-in forms are created through
+            // FormStaticCache.mainForm.Invoke, which needs one: the services start once the window has it.
+            this.BeginInvoke(new MethodInvoker(() =>
+            {
+                var handle = this.Handle;
+                WebSocketHandler.Start(this, popup);
 
-            // USB key reminder: starts once, with the main window.
-            USBDeviceHandler.Start();
-
-            // Under Mono the recreated window has no handle after Load; plug-in forms are created through
-            // FormStaticCache.mainForm.Invoke, which needs one.
-            this.BeginInvoke(new MethodInvoker(() => { var handle = this.Handle; }));
+                // USB key reminder: starts once, with the main window.
+                USBDeviceHandler.Start();
+            }));
         }
 
         /**

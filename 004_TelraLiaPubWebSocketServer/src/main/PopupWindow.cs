@@ -78,6 +78,17 @@ namespace TelraLia.Pub.WebSocketServer.main
             });
         }
 
+        /// <summary>等待提示(info): 显示提示文字, 或隐藏窗口.</summary>
+        public void ShowWaiting(string info, bool show)
+        {
+            RunOnUi(() =>
+            {
+                hideTimer.Stop();
+                titleLabel.Text = info;
+                this.Visible = show;
+            });
+        }
+
         private void RunOnUi(MethodInvoker action)
         {
             if (this.IsDisposed)

@@ -33,6 +33,8 @@ namespace TelraLia.Pub.WebSocketServer.websocket
 
         private static LoggerHelper cliLog = new LoggerHelper("ClientLog");
 
+        private static PopupWindow popupWindow;
+
         public WebSocketHandler(bool bWss)
             : base(bWss)
         {
@@ -44,6 +46,7 @@ namespace TelraLia.Pub.WebSocketServer.websocket
             var displayName = ConfigHelper.GetConfig(ConfigItem.App, "App/DisplayName");
 
             FormStaticCache.mainForm = mf;
+            popupWindow = pw;
 
             string version = RegUtil.GetInstallerVer();
 
@@ -52,7 +55,7 @@ namespace TelraLia.Pub.WebSocketServer.websocket
             if (version != null && !string.IsNullOrEmpty(version)
                 && (version.ToLower().Contains("beta") || version.ToLower().Contains("test")))
             {
-                FileInfo file = new FileInfo(Path.Combine(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), "install.log"));
+                FileInfo file = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "install.log"));
                 if (file.Exists)
                 {
                     int days = Convert.ToInt32(30.0 - (DateTime.Now - file.LastWriteTime).TotalDays);
@@ -74,6 +77,7 @@ namespace TelraLia.Pub.WebSocketServer.websocket
                             MessageBoxIcon.Warning,
                             MessageBoxDefaultButton.Button1,
                             MessageBoxOptions.DefaultDesktopOnly);
+                        Environment.Exit(0);
                         return;
                     }
                 }
@@ -145,7 +149,7 @@ namespace TelraLia.Pub.WebSocketServer.websocket
                                 MessageBoxIcon.Error,
                                 MessageBoxDefaultButton.Button1,
                                 MessageBoxOptions.DefaultDesktopOnly);
-
+                            Environment.Exit(0);
                             return;
                         }
                         else
@@ -691,6 +695,8 @@ namespace TelraLia.Pub.WebSocketServer.websocket
                         SendMessage(returnJsonInfo);
                     break;
                 case "info": //显示提示窗口(用于显示某些需要等待的操作)
+                    returnJsonInfo = Info(json, options);
+                    SendMessage(returnJsonInfo);
                     break;
                 default:
 
@@ -731,17 +737,34 @@ namespace TelraLia.Pub.WebSocketServer.websocket
             return JsonConvert.SerializeObject(info);
         }
 
+        /// <summary>
+        /// 等待提示: args 的 text 显示在启动提示窗口中, action 为 hide 时隐藏该窗口.
+        /// </summary>
+        private String Info(Dictionary<string, object> json, string options)
+        {
+            var args = json.ContainsKey("args") && json["args"] is string
+                ? JSON.decode<Dictionary<String, Object>>(Convert.ToString(json["args"]))
+                : json.ContainsKey("args") ? (Dictionary<String, Object>)json["args"] : new Dictionary<String, Object>();
+
+            var action = args.ContainsKey("action") ? Convert.ToString(args["action"]) : "show";
+
+            popupWindow.ShowWaiting(args.ContainsKey("text") ? Convert.ToString(args["text"]) : "", !"hide".Equals(action));
+
+            var info = createInfo(Convert.ToInt32(json["_id"]), options, "00", new Dictionary<String, Object> { { "action", action } }, false, null);
+            return JsonConvert.SerializeObject(info);
+        }
+
         private String GetPath(Dictionary<string, object> json, string options)
         {
             logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "获取文件路径:json=" + JsonConvert.SerializeObject(json));
 
             Dictionary<String, Object> args = null;
 
-            if (json["args"] is string)
+            if (json.ContainsKey("args") && json["args"] is string)
             {
                 args = JSON.decode<Dictionary<String, Object>>(Convert.ToString(json["args"]));
             }
-            else
+            else if (json.ContainsKey("args"))
             {
                 args = (Dictionary<String, Object>)json["args"];
             }
