@@ -21,14 +21,42 @@ namespace TelraLia.Plugin.JSCA.Security
     /// open-sign-close sequence can run at a time; every public entry point works on these same
     /// static fields.
     /// </summary>
-    public partial class JSCASecurtiyAPI
+    public class JSCASecurtiyAPI
     {
+
+        private static LoggerHelper logger = new LoggerHelper("JSCASecurity");
 
         /// <summary>
         /// CryptAcquireContext is called with this exact provider name, so it has to match the name
         /// under which the key's provider is registered.
         /// </summary>
         private const String JSCA_PROVNAME = "IdeaBank Secucard Cryptographic Provider V1.0";
+
+        public static Encoding utf8Encoding = System.Text.Encoding.UTF8;
+        public static Encoding gb2312Encoding = System.Text.Encoding.GetEncoding("gb2312");
+        public static Encoding gbkEncoding = System.Text.Encoding.GetEncoding("gbk");
+
+        /// <summary>
+        /// IntPtr.Zero means no handle is held; _jsClearEnv only releases handles that are
+        /// non-zero.
+        /// </summary>
+        public static IntPtr hCryptProv = IntPtr.Zero;
+        public static IntPtr hKey = IntPtr.Zero;
+        public static IntPtr hHash = IntPtr.Zero;
+
+        //签名标签,加密标签
+        private const String SIGN_LAB = "Digital Signature";
+        private const String ENC_LAB = "Key Encipherment";
+        /// <summary>
+        /// This is compared with the extension OID's FriendlyName, which follows the Windows
+        /// display language, so the match only succeeds where that name comes back in Chinese.
+        /// </summary>
+        private const String KEY_USE = "密钥用法";
+
+        public static ResultType JSCAInitEnv(Dictionary<String, Object> args)
+        {
+            return BaseTemplate.CheckArgsInvoike(logger, args, JSCAError.Err70101, _CheckArgsInvoike_InitEnv);
+        }
 
         private static ResultType _CheckArgsInvoike_InitEnv(ref ResultType resultType)
         {
@@ -45,8 +73,8 @@ namespace TelraLia.Plugin.JSCA.Security
         }
 
         /// <summary>
-        /// Opens the key starting from the first container; false when no container with a
-        /// signing-only certificate is found.
+        /// Opens the key starting from the first container. Returns true even when no container
+        /// with a signing-only certificate is found.
         /// </summary>
         public static bool _jsInitEnv() {
             bool bl = false;
@@ -149,11 +177,22 @@ namespace TelraLia.Plugin.JSCA.Security
                     }
                     hKey = IntPtr.Zero;
                     hCryptProv = IntPtr.Zero;
-                    // The next container's result is this call's result.
-                    return _jsGetKeyInContainer(Crypt32.CRYPT_NEXT);  
+                    // The result of the recursive call is ignored: whatever it returns, this call
+                    // returns true, and hKey/hCryptProv hold whatever the recursion left, which
+                    // may be zero.
+                    _jsGetKeyInContainer(Crypt32.CRYPT_NEXT);  
                 }
             }            
             return true;
+        }
+
+        /// <summary>
+        /// Same as JSCAInitEnv, but the key is always closed again before returning, so this only
+        /// checks that it can be opened.
+        /// </summary>
+        public static ResultType JSCAInitEnvALL(Dictionary<String, Object> args)
+        {
+            return BaseTemplate.CheckArgsInvoike(logger, args, JSCAError.Err70101, _CheckArgsInvoike_InitEnvALL);
         }
 
         private static ResultType _CheckArgsInvoike_InitEnvALL(ref ResultType resultType)
@@ -177,6 +216,11 @@ namespace TelraLia.Plugin.JSCA.Security
             }
         }
 
+        public static ResultType JSCAClearEnv(Dictionary<String, Object> args)
+        {
+            return BaseTemplate.CheckArgsInvoike(logger, args, _CheckArgsInvoike_ClearEnv);
+        }
+
         private static ResultType _CheckArgsInvoike_ClearEnv(ref ResultType resultType)
         {
             _jsClearEnv();
@@ -185,6 +229,32 @@ namespace TelraLia.Plugin.JSCA.Security
             return resultType; 
         }
 
+        /// <summary>
+        /// Destroys the hash, then the key, then releases the provider. The fields are not reset to
+        /// zero, so a second call gets the same handles again.
+        /// </summary>
+        public static void _jsClearEnv()
+        {
+            //关卡:将所有下层操作中耦合的对象释放，以释放USBKey资源
+            if (hHash != IntPtr.Zero)
+            {
+				Crypt32.CryptDestroyHash(hHash);
+			}
+			if (hKey != IntPtr.Zero)
+			{
+				Crypt32.CryptDestroyKey(hKey);
+			}
+			if (hCryptProv != IntPtr.Zero)
+			{
+				Crypt32.CryptReleaseContext(hCryptProv, 0);
+			}
+        }
+
+        public static ResultType JSCASignData(Dictionary<String, Object> args)
+        {
+            return JSCASecurityTemplate.AutoVerifyPasswdInvoike(logger, args, delegate(ref ResultType resultType) { return _CheckArgsInvoike_SignData(args, ref resultType); }, "$_inData", "$_passwd");
+        }
+        
         /// <summary>
         /// Expects hKey and hCryptProv to be opened already by the template's PIN check. When no
         /// passwd is passed, it uses whatever the static handles currently hold.
@@ -195,7 +265,7 @@ namespace TelraLia.Plugin.JSCA.Security
             String retSignDataPEM = String.Empty;
             String retCertDataBase64 = String.Empty;
             //base64输入信息
-            String retInDataBase64 = Convert.ToBase64String(gb2312Encoding.GetBytes(inData));
+            String retInDataBase64 = Convert.ToBase64String(utf8Encoding.GetBytes(inData));
             //取证书base64
             uint dataLen = 0;
             if (!Crypt32.CryptGetKeyParam(hKey, Crypt32.KP_CERTIFICATE, null, ref dataLen, 0))
@@ -248,6 +318,120 @@ namespace TelraLia.Plugin.JSCA.Security
             retMap.Add("certBase64", retCertDataBase64);
 
             resultType.addData(retMap);
+            return resultType;
+        }
+
+        /// <summary>
+        /// Opens the key and presents the PIN without closing the key afterwards; the handles stay
+        /// open until something calls _jsClearEnv.
+        /// </summary>
+        public static ResultType JSCAVerifyPIN(Dictionary<String, Object> args)
+        {
+            String argsStr = JSON.encode(args);
+            if (args.ContainsKey("passwd"))
+            {
+                String passwd = Convert.ToString(args["passwd"]);
+                // The prefix "passwd:\"" is 8 characters long, which is where the idx + 8 below
+                // comes from. Keeping the first idx+8 characters and skipping passwd.Length more
+                // removes only the value from the log string.
+                String flag = "passwd:\"" + passwd;
+                int idx = argsStr.IndexOf(flag);
+                if (idx >= 0)
+                {
+                    argsStr = argsStr.Substring(0, idx + 8) + argsStr.Substring(idx + 8 + passwd.Length);
+                }
+                else
+                {
+                    Dictionary<String, Object> logArgs = new Dictionary<String, Object>(args);
+                    logArgs["passwd"] = "";
+                    argsStr = JSON.encode(logArgs);
+                }
+            }
+
+            logger.WriteDebugLog(MethodBase.GetCurrentMethod(), "输入参数:args=" + argsStr);
+            ResultType resultType = new ResultType();
+            try
+            {
+                if (args.ContainsKey("passwd")
+                    && !String.IsNullOrEmpty((String)args["passwd"]))
+                {
+                    //开卡
+                    if (!_jsInitEnv())
+                    {
+                        return createErrResultType(JSCAError.Err70101);
+                    }
+                    logger.WriteDebugLog(MethodBase.GetCurrentMethod(), "江苏CA开卡完成.");
+
+                    // 获取口令
+                    String passwd = Convert.ToString(args["passwd"]);
+                    // 验证口令
+                    ASCIIEncoding asciiEncoding = new ASCIIEncoding();
+                    // The PIN is sent as ASCII bytes, so any non-ASCII characters in it become
+                    // '?'.
+                    if (!Crypt32.CryptSetProvParam(hCryptProv, Crypt32.PP_SIGNATURE_PIN, asciiEncoding.GetBytes(passwd), 0))
+                    {
+                        return createErrResultType(JSCAError.Err70102);
+                    }
+                    resultType.Result = true;
+                    resultType.addData("成功!");
+
+                    logger.WriteDebugLog(MethodBase.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented));
+                    return resultType;
+                }
+                else
+                {
+                    resultType.Result = false;
+                    resultType.addError("args中必须要包含必要的非空参数:passwd");
+                    resultType.addError(BaseCompErrors.Err50000);
+                    logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented));
+                    return resultType;
+                }
+            }
+            catch (Exception ex)
+            {
+                resultType.Result = false;
+                resultType.addError("Cus:发生了内部错误.");
+                resultType.addError(BaseCompErrors.Err60000);
+
+                logger.WriteErrLog(MethodBase.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented), ex);
+                return resultType;
+            }
+        }
+
+        public static ResultType createErrResultType(String errCode)
+        {
+            String msg = String.Empty;
+            switch (errCode)
+            {
+                case JSCAError.Err70101:
+                    msg = "开卡失败";
+                    break;
+                case JSCAError.Err70102:
+                    msg = "验证口令失败";
+                    break;
+                case JSCAError.Err70103:
+                    msg = "签名失败";
+                    break;
+                case JSCAError.Err70105:
+                    msg = "获取签名证书失败";
+                    break;
+                case JSCAError.Err70107:
+                    msg = "获取摘要失败";
+                    break;
+                default:
+                    msg = "";
+                    break;
+            }
+            // GetLastWin32Error is read only here, after the logger and other calls have already
+            // run, so it only gives the failing API's error code if nothing in between has changed
+            // it. Codes not in the switch get an empty prefix.
+            msg = msg + "系统错误码:" + String.Format("0x{0:x}", Marshal.GetLastWin32Error());
+
+            ResultType resultType = new ResultType();
+            resultType.Result = false;
+            resultType.addError(msg);
+            resultType.addError(errCode);
+            logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "试图返回:resultType=" + JsonConvert.SerializeObject(resultType, Formatting.Indented));
             return resultType;
         }
     }

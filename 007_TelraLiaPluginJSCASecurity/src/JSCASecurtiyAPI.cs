@@ -18,7 +18,7 @@ namespace TelraLia.Plugin.JSCA.Security
     /// Static facade over one CryptoAPI session; the provider, key and hash handles are shared
     /// static fields, so calls are not independent and must not overlap.
     /// </summary>
-    public partial class JSCASecurtiyAPI
+    public class JSCASecurtiyAPI
     {    
         private const string JSCA_PROVNAME_0 = "IdeaBank Secucard Cryptographic Provider V1.0";
         private const string JSCA_PROVNAME_1 = "HaiTai Cryptographic Service Provider 20575";

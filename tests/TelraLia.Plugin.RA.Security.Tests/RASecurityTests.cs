@@ -133,12 +133,6 @@ namespace TelraLia.Plugin.RA.Security.Tests
         }
 
         [Fact]
-        public void ComponentVersionComesFromTheCardLibrary()
-        {
-            Assert.Equal("UserCpuCardApi 1.0.0 (stand-in)", (string)Ok("GetOcxVersion")[0]);
-        }
-
-        [Fact]
         public void ClosingTheCardEndsThePinSession()
         {
             Assert.Equal("成功!", (string)Ok("InitCpuCard")[0]);

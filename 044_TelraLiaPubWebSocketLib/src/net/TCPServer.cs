@@ -1,13 +1,14 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using TelraLia.Pub.Config;
+using TelraLia.Pub.Utils.helper;
 using TelraLia.Pub.WebSocketLib.websocket;
 
 namespace TelraLia.Pub.WebSocketLib.net
@@ -18,6 +19,8 @@ namespace TelraLia.Pub.WebSocketLib.net
     /// </summary>
     public class TCPServer
     {
+        private static LoggerHelper logger = new LoggerHelper("WebSocket");
+
         // 握手(TLS 与 HTTP 升级)阶段的读超时
         internal const int HandshakeTimeoutMs = 10000;
 
@@ -52,7 +55,7 @@ namespace TelraLia.Pub.WebSocketLib.net
                 catch (Exception ex)
                 {
                     // 没有证书时端口照常监听, 但 wss 连接无法建立
-                    Trace.TraceError("wss证书加载失败:" + ex.Message);
+                    logger.WriteErrLog(MethodBase.GetCurrentMethod(), "wss证书加载失败:" + ex.Message, ex);
                 }
             }
 
@@ -78,7 +81,7 @@ namespace TelraLia.Pub.WebSocketLib.net
                 }
                 catch (SocketException ex)
                 {
-                    Trace.TraceWarning("接受连接出错:" + ex.Message);
+                    logger.WriteErrLog(MethodBase.GetCurrentMethod(), "接受连接出错:" + ex.Message, ex);
                     continue;
                 }
 
@@ -110,7 +113,7 @@ namespace TelraLia.Pub.WebSocketLib.net
             }
             catch (Exception ex)
             {
-                Trace.TraceWarning("建立" + protocol + "连接失败:" + ex.Message);
+                logger.WriteErrLog(MethodBase.GetCurrentMethod(), "建立" + protocol + "连接失败:" + ex.Message, ex);
                 client.Close();
                 return;
             }

@@ -1,10 +1,11 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
+using TelraLia.Pub.Utils.helper;
 
 namespace TelraLia.Pub.WebSocketLib.websocket
 {
@@ -14,6 +15,8 @@ namespace TelraLia.Pub.WebSocketLib.websocket
     /// </summary>
     public class WebSocketConnection
     {
+        private static LoggerHelper logger = new LoggerHelper("WebSocket");
+
         private const int OpContinuation = 0x0;
         private const int OpText = 0x1;
         private const int OpBinary = 0x2;
@@ -121,7 +124,7 @@ namespace TelraLia.Pub.WebSocketLib.websocket
             }
             catch (Exception ex)
             {
-                Trace.TraceWarning("WebSocket握手失败:" + ex.Message);
+                logger.WriteErrLog(MethodBase.GetCurrentMethod(), "WebSocket握手失败:" + ex.Message, ex);
                 Abort();
                 return;
             }
@@ -163,14 +166,14 @@ namespace TelraLia.Pub.WebSocketLib.websocket
                 }
                 catch (Exception ex)
                 {
-                    Trace.TraceError("OnOpen出错:" + ex);
+                    logger.WriteErrLog(MethodBase.GetCurrentMethod(), "OnOpen出错:" + ex.Message, ex);
                 }
 
                 ReadFrames();
             }
             catch (WebSocketProtocolException ex)
             {
-                Trace.TraceWarning("WebSocket协议错误:" + ex.Message);
+                logger.WriteErrLog(MethodBase.GetCurrentMethod(), "WebSocket协议错误:" + ex.Message, ex);
                 try
                 {
                     var payload = new byte[] { (byte)(ex.Code >> 8), (byte)ex.Code };
@@ -184,7 +187,7 @@ namespace TelraLia.Pub.WebSocketLib.websocket
             {
                 if (!Closed)
                 {
-                    Trace.TraceInformation("WebSocket连接中断:" + ex.Message);
+                    logger.WriteDebugLog(MethodBase.GetCurrentMethod(), "WebSocket连接中断:" + ex.Message);
                 }
             }
             finally
@@ -198,7 +201,7 @@ namespace TelraLia.Pub.WebSocketLib.websocket
                     }
                     catch (Exception ex)
                     {
-                        Trace.TraceError("OnClose出错:" + ex);
+                        logger.WriteErrLog(MethodBase.GetCurrentMethod(), "OnClose出错:" + ex.Message, ex);
                     }
                 }
             }
@@ -329,7 +332,7 @@ namespace TelraLia.Pub.WebSocketLib.websocket
             }
             catch (Exception ex)
             {
-                Trace.TraceError("OnTextMessage出错:" + ex);
+                logger.WriteErrLog(MethodBase.GetCurrentMethod(), "OnTextMessage出错:" + ex.Message, ex);
             }
         }
 
