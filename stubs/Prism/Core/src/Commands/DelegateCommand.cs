@@ -4,11 +4,10 @@ using System.Windows.Input;
 
 namespace Microsoft.Practices.Prism.Commands
 {
-    public abstract class DelegateCommandBase : ICommand, IActiveAware
+    public abstract class DelegateCommandBase : ICommand
     {
         private readonly Action<object> executeMethod;
         private readonly Func<object, bool> canExecuteMethod;
-        private bool isActive;
 
         protected DelegateCommandBase(Action<object> executeMethod, Func<object, bool> canExecuteMethod)
         {
@@ -18,20 +17,6 @@ namespace Microsoft.Practices.Prism.Commands
         }
 
         public event EventHandler CanExecuteChanged;
-
-        public event EventHandler IsActiveChanged;
-
-        public bool IsActive
-        {
-            get { return isActive; }
-            set
-            {
-                if (isActive == value) return;
-                isActive = value;
-                var handler = IsActiveChanged;
-                if (handler != null) handler(this, EventArgs.Empty);
-            }
-        }
 
         public void RaiseCanExecuteChanged()
         {
@@ -67,11 +52,6 @@ namespace Microsoft.Practices.Prism.Commands
         {
             ((ICommand)this).Execute(null);
         }
-
-        public bool CanExecute()
-        {
-            return ((ICommand)this).CanExecute(null);
-        }
     }
 
     public class DelegateCommand<T> : DelegateCommandBase
@@ -81,7 +61,7 @@ namespace Microsoft.Practices.Prism.Commands
         {
         }
 
-        public DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
+        private DelegateCommand(Action<T> executeMethod, Func<T, bool> canExecuteMethod)
             : base(o => executeMethod((T)o), o => canExecuteMethod((T)o))
         {
             if (executeMethod == null || canExecuteMethod == null) throw new ArgumentNullException("executeMethod");
@@ -90,11 +70,6 @@ namespace Microsoft.Practices.Prism.Commands
         public void Execute(T parameter)
         {
             ((ICommand)this).Execute(parameter);
-        }
-
-        public bool CanExecute(T parameter)
-        {
-            return ((ICommand)this).CanExecute(parameter);
         }
     }
 }

@@ -17,7 +17,6 @@ namespace Microsoft.Practices.Prism.Logging
     {
         None,
         High,
-        Medium,
         Low
     }
 
@@ -27,7 +26,7 @@ namespace Microsoft.Practices.Prism.Logging
     }
 
     /// <summary>Writes "time category: message. Priority: p." lines to a writer (the console by default).</summary>
-    public class TextLogger : ILoggerFacade, IDisposable
+    public class TextLogger : ILoggerFacade
     {
         private readonly TextWriter writer;
 
@@ -49,11 +48,6 @@ namespace Microsoft.Practices.Prism.Logging
                 writer.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0:u} {1}: {2}. Priority: {3}.", DateTime.Now, category.ToString().ToUpperInvariant(), message, priority));
                 writer.Flush();
             }
-        }
-
-        public void Dispose()
-        {
-            writer.Dispose();
         }
     }
 }

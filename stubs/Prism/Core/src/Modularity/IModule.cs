@@ -1,4 +1,4 @@
-// Stand-in for Prism Microsoft.Practices.Prism.Modularity (IModule, InitializationMode, IModuleManager, ModularityException).
+// Stand-in for Prism Microsoft.Practices.Prism.Modularity (IModule, IModuleManager, ModularityException).
 using System;
 
 namespace Microsoft.Practices.Prism.Modularity
@@ -8,28 +8,17 @@ namespace Microsoft.Practices.Prism.Modularity
         void Initialize();
     }
 
-    public enum InitializationMode
-    {
-        WhenAvailable,
-        OnDemand
-    }
-
     public interface IModuleManager
     {
-        /// <summary>Initializes every module marked WhenAvailable, dependencies first.</summary>
+        /// <summary>Initializes every module, dependencies first.</summary>
         void Run();
-
-        void LoadModule(string moduleName);
     }
 
     public class ModularityException : Exception
     {
-        public ModularityException(string moduleName, string message)
+        public ModularityException(string message)
             : base(message)
         {
-            ModuleName = moduleName;
         }
-
-        public string ModuleName { get; private set; }
     }
 }

@@ -23,18 +23,7 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
             lock (sync)
             {
                 running = true;
-                InitializeWhenAvailable();
-            }
-        }
-
-        /// <summary>Initializes the named module (and what it depends on), whatever its mode.</summary>
-        public void LoadModule(string moduleName)
-        {
-            lock (sync)
-            {
-                var modules = Modules();
-                if (!modules.ContainsKey(moduleName)) throw new ModularityException(moduleName, string.Format("Module {0} was not found.", moduleName));
-                Initialize(modules, moduleName, new HashSet<string>());
+                InitializeAll();
             }
         }
 
@@ -42,11 +31,11 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
         {
             lock (sync)
             {
-                if (running) InitializeWhenAvailable();
+                if (running) InitializeAll();
             }
         }
 
-        private void InitializeWhenAvailable()
+        private void InitializeAll()
         {
             var modules = Modules();
             foreach (var module in modules.Values)
@@ -54,10 +43,10 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
                 foreach (string dependency in module.Metadata.DependsOnModuleNames ?? new string[0])
                 {
                     if (!modules.ContainsKey(dependency))
-                        throw new ModularityException(module.Metadata.ModuleName, string.Format("Module {0} depends on module {1}, which was not found.", module.Metadata.ModuleName, dependency));
+                        throw new ModularityException(string.Format("Module {0} depends on module {1}, which was not found.", module.Metadata.ModuleName, dependency));
                 }
             }
-            foreach (var module in modules.Values.Where(m => m.Metadata.InitializationMode == InitializationMode.WhenAvailable))
+            foreach (var module in modules.Values)
             {
                 Initialize(modules, module.Metadata.ModuleName, new HashSet<string>());
             }
@@ -66,12 +55,12 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
         private void Initialize(Dictionary<string, Lazy<IModule, IModuleExport>> modules, string name, HashSet<string> path)
         {
             if (initialized.Contains(name)) return;
-            if (!path.Add(name)) throw new ModularityException(name, string.Format("A cyclic dependency was found at module {0}.", name));
+            if (!path.Add(name)) throw new ModularityException(string.Format("A cyclic dependency was found at module {0}.", name));
             var module = modules[name];
             foreach (string dependency in module.Metadata.DependsOnModuleNames ?? new string[0])
             {
                 if (!modules.ContainsKey(dependency))
-                    throw new ModularityException(name, string.Format("Module {0} depends on module {1}, which was not found.", name, dependency));
+                    throw new ModularityException(string.Format("Module {0} depends on module {1}, which was not found.", name, dependency));
                 Initialize(modules, dependency, path);
             }
             module.Value.Initialize();
@@ -85,7 +74,7 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
             foreach (var module in ImportedModules ?? Enumerable.Empty<Lazy<IModule, IModuleExport>>())
             {
                 if (modules.ContainsKey(module.Metadata.ModuleName))
-                    throw new ModularityException(module.Metadata.ModuleName, string.Format("A module named {0} was exported twice.", module.Metadata.ModuleName));
+                    throw new ModularityException(string.Format("A module named {0} was exported twice.", module.Metadata.ModuleName));
                 modules.Add(module.Metadata.ModuleName, module);
             }
             return modules;

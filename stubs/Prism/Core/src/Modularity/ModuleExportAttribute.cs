@@ -11,11 +11,6 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
     {
         string ModuleName { get; }
 
-        Type ModuleType { get; }
-
-        [DefaultValue(InitializationMode.WhenAvailable)]
-        InitializationMode InitializationMode { get; }
-
         [DefaultValue(null)]
         string[] DependsOnModuleNames { get; }
     }
@@ -35,14 +30,9 @@ namespace Microsoft.Practices.Prism.MefExtensions.Modularity
         {
             if (moduleType == null) throw new ArgumentNullException("moduleType");
             ModuleName = moduleName;
-            ModuleType = moduleType;
         }
 
         public string ModuleName { get; private set; }
-
-        public Type ModuleType { get; private set; }
-
-        public InitializationMode InitializationMode { get; set; }
 
         public string[] DependsOnModuleNames { get; set; }
     }

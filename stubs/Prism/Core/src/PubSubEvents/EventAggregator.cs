@@ -1,4 +1,4 @@
-// Stand-in for Prism 5 Microsoft.Practices.Prism.PubSubEvents (IEventAggregator, EventAggregator, EventBase, SubscriptionToken).
+// Stand-in for Prism 5 Microsoft.Practices.Prism.PubSubEvents (IEventAggregator, EventAggregator, EventBase).
 using System;
 using System.Collections.Generic;
 
@@ -27,10 +27,6 @@ namespace Microsoft.Practices.Prism.PubSubEvents
                 return (TEventType)existing;
             }
         }
-    }
-
-    public sealed class SubscriptionToken
-    {
     }
 
     /// <summary>Base of all events; subscriptions are kept by the typed subclass.</summary>

@@ -14,17 +14,16 @@ namespace Microsoft.Practices.Prism.PubSubEvents
     {
         private readonly List<Subscription> subscriptions = new List<Subscription>();
 
-        public SubscriptionToken Subscribe(Action<TPayload> action)
+        public void Subscribe(Action<TPayload> action)
         {
-            return Subscribe(action, false);
+            Subscribe(action, false);
         }
 
-        public SubscriptionToken Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
+        public void Subscribe(Action<TPayload> action, bool keepSubscriberReferenceAlive)
         {
             if (action == null) throw new ArgumentNullException("action");
             var subscription = new Subscription(action, keepSubscriberReferenceAlive);
             lock (subscriptions) subscriptions.Add(subscription);
-            return subscription.Token;
         }
 
         public void Unsubscribe(Action<TPayload> subscriber)
@@ -34,11 +33,6 @@ namespace Microsoft.Practices.Prism.PubSubEvents
                 var found = subscriptions.FirstOrDefault(s => s.Matches(subscriber));
                 if (found != null) subscriptions.Remove(found);
             }
-        }
-
-        public void Unsubscribe(SubscriptionToken token)
-        {
-            lock (subscriptions) subscriptions.RemoveAll(s => s.Token == token);
         }
 
         public bool Contains(Action<TPayload> subscriber)
@@ -69,13 +63,10 @@ namespace Microsoft.Practices.Prism.PubSubEvents
 
             public Subscription(Action<TPayload> action, bool keepAlive)
             {
-                Token = new SubscriptionToken();
                 method = action.Method;
                 if (keepAlive || action.Target == null) strongAction = action;
                 else weakTarget = new WeakReference(action.Target);
             }
-
-            public SubscriptionToken Token { get; private set; }
 
             /// <summary>The live action, or null once a weakly held target is gone.</summary>
             public Action<TPayload> GetAction()

@@ -16,12 +16,10 @@ namespace Microsoft.Practices.Prism.Regions
 
     public abstract class RegionAdapterBase<T> : IRegionAdapter where T : class
     {
+        /// <summary>The factory is taken as in Prism; this stand-in attaches no behaviours.</summary>
         protected RegionAdapterBase(IRegionBehaviorFactory regionBehaviorFactory)
         {
-            RegionBehaviorFactory = regionBehaviorFactory;
         }
-
-        protected IRegionBehaviorFactory RegionBehaviorFactory { get; set; }
 
         /// <summary>Makes the region, names it and lets the subclass join it to the control.</summary>
         public IRegion Initialize(T regionTarget, string regionName)
@@ -30,17 +28,12 @@ namespace Microsoft.Practices.Prism.Regions
             IRegion region = CreateRegion();
             region.Name = regionName;
             Adapt(region, regionTarget);
-            AttachBehaviors(region, regionTarget);
             return region;
         }
 
         IRegion IRegionAdapter.Initialize(object regionTarget, string regionName)
         {
             return Initialize((T)regionTarget, regionName);
-        }
-
-        protected virtual void AttachBehaviors(IRegion region, T regionTarget)
-        {
         }
 
         protected abstract void Adapt(IRegion region, T regionTarget);

@@ -9,8 +9,6 @@ namespace Microsoft.Practices.Prism.Regions
     {
         IRegionCollection Regions { get; }
 
-        void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback);
-
         void RequestNavigate(string regionName, Uri source);
 
         void RequestNavigate(string regionName, string source);
@@ -19,13 +17,11 @@ namespace Microsoft.Practices.Prism.Regions
         IRegionManager RegisterViewWithRegion(string regionName, Type viewType);
     }
 
-    public interface IRegionCollection : IEnumerable<IRegion>
+    public interface IRegionCollection
     {
         IRegion this[string regionName] { get; }
 
         void Add(IRegion region);
-
-        bool Remove(string regionName);
 
         bool ContainsRegionWithName(string regionName);
     }
@@ -33,7 +29,6 @@ namespace Microsoft.Practices.Prism.Regions
     /// <summary>Views of a region; enumerating takes a snapshot, so views may be removed meanwhile.</summary>
     public interface IViewsCollection : IEnumerable<object>, INotifyCollectionChanged
     {
-        bool Contains(object value);
     }
 
     public interface IRegion
@@ -44,21 +39,13 @@ namespace Microsoft.Practices.Prism.Regions
 
         IViewsCollection ActiveViews { get; }
 
-        IRegionManager RegionManager { get; set; }
-
         IRegionNavigationService NavigationService { get; }
 
-        IRegionManager Add(object view);
-
-        IRegionManager Add(object view, string viewName);
+        void Add(object view);
 
         void Remove(object view);
 
         void Activate(object view);
-
-        void Deactivate(object view);
-
-        object GetView(string viewName);
 
         void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback);
     }
@@ -84,8 +71,6 @@ namespace Microsoft.Practices.Prism.Regions
 
     public interface IRegionNavigationService
     {
-        IRegion Region { get; set; }
-
         IRegionNavigationJournal Journal { get; }
 
         void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback);
@@ -98,20 +83,14 @@ namespace Microsoft.Practices.Prism.Regions
 
     public interface IRegionNavigationJournal
     {
-        bool CanGoBack { get; }
-
         bool CanGoForward { get; }
 
         IRegionNavigationJournalEntry CurrentEntry { get; }
-
-        IRegionNavigationService NavigationTarget { get; set; }
 
         void GoBack();
 
         void GoForward();
 
         void RecordNavigation(IRegionNavigationJournalEntry entry);
-
-        void Clear();
     }
 }

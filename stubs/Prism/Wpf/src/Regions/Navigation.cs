@@ -10,19 +10,13 @@ namespace Microsoft.Practices.Prism.Regions
 {
     public class NavigationContext
     {
-        public NavigationContext(IRegionNavigationService navigationService, Uri uri)
+        public NavigationContext(Uri uri)
         {
-            NavigationService = navigationService;
-            Uri = uri;
             string text = uri == null ? "" : uri.OriginalString;
             int q = text.IndexOf('?');
             ViewName = q < 0 ? text : text.Substring(0, q);
             Parameters = new UriQuery(q < 0 ? "" : text.Substring(q));
         }
-
-        public IRegionNavigationService NavigationService { get; private set; }
-
-        public Uri Uri { get; private set; }
 
         /// <summary>The target's name: the URI without its query.</summary>
         public string ViewName { get; private set; }
@@ -32,24 +26,12 @@ namespace Microsoft.Practices.Prism.Regions
 
     public class NavigationResult
     {
-        public NavigationResult(NavigationContext context, bool? result)
+        public NavigationResult(bool? result)
         {
-            Context = context;
             Result = result;
         }
 
-        public NavigationResult(NavigationContext context, Exception error)
-        {
-            Context = context;
-            Error = error;
-            Result = false;
-        }
-
-        public NavigationContext Context { get; private set; }
-
         public bool? Result { get; private set; }
-
-        public Exception Error { get; private set; }
     }
 
     public class RegionNavigationJournalEntry : IRegionNavigationJournalEntry
@@ -113,13 +95,6 @@ namespace Microsoft.Practices.Prism.Regions
             CurrentEntry = entry;
         }
 
-        public void Clear()
-        {
-            CurrentEntry = null;
-            backStack.Clear();
-            forwardStack.Clear();
-        }
-
         private void InternalNavigate(IRegionNavigationJournalEntry entry, Action onSuccess)
         {
             isNavigatingInternal = true;
@@ -141,7 +116,7 @@ namespace Microsoft.Practices.Prism.Regions
     /// Navigates a region to a view: the active views are told OnNavigatedFrom; an existing view of
     /// the target's type name that accepts the context is reused, else one is made through the
     /// service locator under the target name; it is activated, recorded and told OnNavigatedTo.
-    /// INavigationAware may be the view or its DataContext.
+    /// INavigationAware may be the view or its DataContext. Any exception makes the result false.
     /// </summary>
     public class RegionNavigationService : IRegionNavigationService
     {
@@ -154,12 +129,10 @@ namespace Microsoft.Practices.Prism.Regions
 
         public IRegionNavigationJournal Journal { get; private set; }
 
-        public event EventHandler<NavigationResult> Navigated;
-
         public void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback)
         {
             if (target == null) throw new ArgumentNullException("target");
-            var context = new NavigationContext(this, target);
+            var context = new NavigationContext(target);
             NavigationResult result;
             try
             {
@@ -176,15 +149,13 @@ namespace Microsoft.Practices.Prism.Regions
                 Region.Activate(view);
                 Journal.RecordNavigation(new RegionNavigationJournalEntry { Uri = target });
                 NotifyNavigationAware(view, n => n.OnNavigatedTo(context));
-                result = new NavigationResult(context, true);
+                result = new NavigationResult(true);
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                result = new NavigationResult(context, e);
+                result = new NavigationResult(false);
             }
             if (navigationCallback != null) navigationCallback(result);
-            var handler = Navigated;
-            if (handler != null) handler(this, result);
         }
 
         private static bool IsView(object view, string name)

@@ -24,11 +24,6 @@ namespace Microsoft.Practices.Prism.Regions
 
         public event NotifyCollectionChangedEventHandler CollectionChanged;
 
-        public bool Contains(object value)
-        {
-            return items.Contains(value);
-        }
-
         public IEnumerator<object> GetEnumerator()
         {
             return items.ToList().GetEnumerator();
@@ -45,7 +40,6 @@ namespace Microsoft.Practices.Prism.Regions
     {
         private readonly ObservableCollection<object> views = new ObservableCollection<object>();
         private readonly ObservableCollection<object> activeViews = new ObservableCollection<object>();
-        private readonly Dictionary<string, object> namedViews = new Dictionary<string, object>();
         private readonly RegionNavigationService navigationService;
 
         public Region()
@@ -65,28 +59,15 @@ namespace Microsoft.Practices.Prism.Regions
 
         private IViewsCollection activeViewsCollection;
 
-        public IRegionManager RegionManager { get; set; }
-
         public IRegionNavigationService NavigationService
         {
             get { return navigationService; }
         }
 
-        public IRegionManager Add(object view)
-        {
-            return Add(view, null);
-        }
-
-        public virtual IRegionManager Add(object view, string viewName)
+        public void Add(object view)
         {
             if (view == null) throw new ArgumentNullException("view");
-            if (viewName != null)
-            {
-                if (namedViews.ContainsKey(viewName)) throw new InvalidOperationException(string.Format("Region {0} already has a view named {1}.", Name, viewName));
-                namedViews.Add(viewName, view);
-            }
             views.Add(view);
-            return RegionManager;
         }
 
         public virtual void Remove(object view)
@@ -94,7 +75,6 @@ namespace Microsoft.Practices.Prism.Regions
             if (!views.Contains(view)) throw new ArgumentException("The view is not in the region.", "view");
             activeViews.Remove(view);
             views.Remove(view);
-            foreach (var name in namedViews.Where(p => ReferenceEquals(p.Value, view)).Select(p => p.Key).ToList()) namedViews.Remove(name);
         }
 
         public virtual void Activate(object view)
@@ -106,12 +86,6 @@ namespace Microsoft.Practices.Prism.Regions
         public virtual void Deactivate(object view)
         {
             activeViews.Remove(view);
-        }
-
-        public object GetView(string viewName)
-        {
-            object view;
-            return namedViews.TryGetValue(viewName, out view) ? view : null;
         }
 
         public void RequestNavigate(Uri target, Action<NavigationResult> navigationCallback)
@@ -139,11 +113,6 @@ namespace Microsoft.Practices.Prism.Regions
         public override IViewsCollection ActiveViews
         {
             get { return Views; }
-        }
-
-        public override void Deactivate(object view)
-        {
-            throw new InvalidOperationException("Deactivation is not possible in this type of region.");
         }
     }
 }

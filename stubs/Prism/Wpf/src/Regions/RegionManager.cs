@@ -1,7 +1,6 @@
 // Stand-in for Prism 4 RegionManager (region names set in XAML, region collection, navigation,
 // view registration) and ViewRegistrationException.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
 using System.Linq;
@@ -52,24 +51,16 @@ namespace Microsoft.Practices.Prism.Regions
             return (string)regionTarget.GetValue(RegionNameProperty);
         }
 
-        public void RequestNavigate(string regionName, Uri source, Action<NavigationResult> navigationCallback)
-        {
-            if (!Regions.ContainsRegionWithName(regionName))
-            {
-                if (navigationCallback != null) navigationCallback(new NavigationResult(new NavigationContext(null, source), false));
-                return;
-            }
-            Regions[regionName].RequestNavigate(source, navigationCallback);
-        }
-
+        /// <summary>Does nothing when the region is not there.</summary>
         public void RequestNavigate(string regionName, Uri source)
         {
-            RequestNavigate(regionName, source, null);
+            if (!Regions.ContainsRegionWithName(regionName)) return;
+            Regions[regionName].RequestNavigate(source, null);
         }
 
         public void RequestNavigate(string regionName, string source)
         {
-            RequestNavigate(regionName, new Uri(source, UriKind.RelativeOrAbsolute), null);
+            RequestNavigate(regionName, new Uri(source, UriKind.RelativeOrAbsolute));
         }
 
         public IRegionManager RegisterViewWithRegion(string regionName, Type viewType)
@@ -137,28 +128,12 @@ namespace Microsoft.Practices.Prism.Regions
                 if (region.Name == null) throw new InvalidOperationException("The region has no name.");
                 if (ContainsRegionWithName(region.Name)) throw new ArgumentException(string.Format("Region {0} is already registered.", region.Name));
                 list.Add(region);
-                region.RegionManager = owner;
                 owner.OnRegionAdded(region);
-            }
-
-            public bool Remove(string regionName)
-            {
-                return list.RemoveAll(r => r.Name == regionName) > 0;
             }
 
             public bool ContainsRegionWithName(string regionName)
             {
                 return list.Any(r => r.Name == regionName);
-            }
-
-            public IEnumerator<IRegion> GetEnumerator()
-            {
-                return list.ToList().GetEnumerator();
-            }
-
-            IEnumerator IEnumerable.GetEnumerator()
-            {
-                return GetEnumerator();
             }
         }
     }
