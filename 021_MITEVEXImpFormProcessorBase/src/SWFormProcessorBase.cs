@@ -9,6 +9,7 @@ using System.Text;
 using System.Linq;
 using System.Xml.Linq;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using System.Reflection;
 using MITEVEX.Imp.Common;
 
@@ -18,6 +19,9 @@ namespace MITEVEX.Imp.FormProcessorBase
     {
         public ICardService CardService { get; set; }
         public ICommunicationService CommunicationService { get; set; }
+
+        // 卡的操作(开卡到清理环境)不交错
+        private static readonly object cardLock = new object();
 
         /// <summary>
         /// Null or empty means schemas are read from the default location, not a modules subfolder.
@@ -220,11 +224,39 @@ namespace MITEVEX.Imp.FormProcessorBase
                 // A null field adds nothing between its separators, so the number of "||"
                 // separators stays at six.
                 originalText = buildOriginalString.ToString();   
+
+                // 用卡对原文加签: 开卡, 校验卡pin, 签名, 清理环境; 失败信息放入errMsg
+                ICardService card = CardService ?? ServiceLocator.Current.GetInstance<ICardService>("CardService");
+                lock (cardLock)
+                {
+                    try
+                    {
+                        JObject jsonResult = card.SpcInitEnv(context.msgType);
+                        if (jsonResult.Value<bool>("Result"))
+                        {
+                            jsonResult = card.VerifyPIN(context.msgType, cardPin);
+                        }
+                        if (jsonResult.Value<bool>("Result"))
+                        {
+                            jsonResult = card.SpcSignDataAsPEM(context.msgType, originalText);
+                        }
+                        if (!jsonResult.Value<bool>("Result"))
+                        {
+                            errMsg = jsonResult["Error"].ToString();
+                            return string.Empty;
+                        }
+                        return (string)jsonResult["Data"][0];
+                    }
+                    finally
+                    {
+                        card.SpcClearEnv(context.msgType);
+                    }
+                }
             }
             catch (Exception innerEx)
             {
-                // On an exception the full exception text goes to errMsg and the empty string is
-                // returned. The caller checks only errMsg.
+                // On an exception the full exception text goes to errMsg. The caller checks only
+                // errMsg.
                 errMsg = innerEx.ToString();
             }
 

@@ -286,6 +286,7 @@ namespace MITEVEX.Module.Core
                         xmlVersion.SetValue(dicParamInfo[tableName] ?? "");
                     }
 
+                    Directory.CreateDirectory(Path.GetDirectoryName(tableFilePath));
                     cloneResult.Save(tableFilePath);
                     return result;
                 }
@@ -350,6 +351,7 @@ namespace MITEVEX.Module.Core
                 }
 
                 string paramInfoString = Microsoft.SW.Common.JsonUtility.JsonHelper.ConvertJArrayToXml(jarray.ToString());
+                Directory.CreateDirectory(_CodeTableFolder);
                 File.WriteAllText(_ParamInfoFilePath, paramInfoString, Encoding.UTF8);
             }
             catch (Exception e)

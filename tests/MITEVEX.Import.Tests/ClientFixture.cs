@@ -153,7 +153,6 @@ namespace MITEVEX.Import.Tests
             dataLayer.User.Load(json);
             dataLayer.ClientInformation = new ClientInformation { HDInfo = new ClientHDInfo { ClientID = "220000000001" }, AreaInfo = new Area { AreaCode = "2200", AreaServer = ServerUrl } };
             dataLayer.Cookies = "JSESSIONID=" + (string)JObject.Parse(json)["sessionId"];
-            dataLayer.UserPin = null;
         }
 
         /// <summary>

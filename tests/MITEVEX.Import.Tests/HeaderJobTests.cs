@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.SW.Task.Job;
 using Xunit;
 using static MITEVEX.Import.Tests.ClientFixture;
 using static MITEVEX.Import.Tests.Messages;
@@ -42,6 +43,23 @@ namespace MITEVEX.Import.Tests
             Assert.Single(Directory.GetFiles(Path.Combine(Box("MFT", "SentBox"), day), "MftStdInner_*.zip"));
             Assert.Single(Directory.GetFiles(Path.Combine(Box("MFT", "FailBox"), day), "Broken_*.xml"));
             Assert.Equal("XMLConvertError", XElement.Load(Files("MFT", "InBox", "Failed_Broken*").Single()).Element("failCode").Value);
+        }
+
+        [Fact]
+        public void SwitchingOnThePreSendJobOfARunningSendJobKeepsOneCopy()
+        {
+            int before = JobCollection.Jobs.Count;
+            client.Monitor.JobsWithKey["Send-MFT"].IsStartedJob = true;
+            try
+            {
+                client.Monitor.JobsWithKey["SendBefore-MFT"].IsStartedJob = true;
+                Assert.Equal(before + 2, JobCollection.Jobs.Count);
+            }
+            finally
+            {
+                client.Monitor.JobsWithKey["Send-MFT"].IsStartedJob = false;
+            }
+            Assert.Equal(before, JobCollection.Jobs.Count);
         }
     }
 }

@@ -36,5 +36,19 @@ namespace MITEVEX.Import.Tests
             Assert.True(WaitFor(() => wrapper.ResolvedNum == Files("DEC", "InBox", "Receipt_*").Length, 10));
             Assert.Equal(Files("DEC", "InBox", "Successed_*").Length, wrapper.TotalNum);
         }
+
+        [Fact]
+        public void ReceiptOfADeclaredManifestIsWrittenToItsInBox()
+        {
+            Directory.CreateDirectory(Box("MFT", "OutBox"));
+            Envelope("MftForReceipt", "MT1101", "2", Manifest("M201")).Save(Path.Combine(Box("MFT", "OutBox"), "MftForReceipt.xml"));
+            Assert.True(client.Run("Send-MFT", () => Files("MFT", "InBox", "Successed_MftForReceipt*").Length == 1));
+            string bizKey = XElement.Load(Files("MFT", "InBox", "Successed_MftForReceipt*").Single()).Element("retData").Value;
+
+            Assert.True(client.Run("Receive-MFT", () => Files("MFT", "InBox", "Receipt_" + bizKey + "_*").Length == 1));
+
+            var receipt = XElement.Load(Files("MFT", "InBox", "Receipt_" + bizKey + "_*").Single());
+            Assert.Equal(new[] { bizKey, "MT1101" }, new[] { "bizKey", "msgType" }.Select(n => receipt.Element(n).Value));
+        }
     }
 }

@@ -2,9 +2,13 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
+using TelraLia.Plugin.Cus.Security;
 using Xunit;
 using static MITEVEX.Import.Tests.ClientFixture;
 using static MITEVEX.Import.Tests.Messages;
@@ -26,6 +30,24 @@ namespace MITEVEX.Import.Tests
         {
             string file = Path.Combine(Folder, "data", "biz", bizType, receipt.Element("retData").Value + ".json");
             return JObject.Parse(File.ReadAllText(file));
+        }
+
+        /// <summary>The signature verifies over the ||-joined original text against the card's certificate.</summary>
+        private static bool SignedByTheCard(JObject saved)
+        {
+            string original = string.Join("||", new[] { "userId", "platId", "msgType", "functionCode", "format", "compress", "data" }.Select(k => (string)saved[k]));
+            byte[] cert;
+            WSSPSecureAPI.SpcInitEnvEx();
+            try
+            {
+                Assert.Equal(0u, WSSPSecureAPI.SpcGetSignCert(out cert));
+            }
+            finally
+            {
+                WSSPSecureAPI.SpcClearEnv();
+            }
+            return new X509Certificate2(cert).GetRSAPublicKey().VerifyData(Encoding.UTF8.GetBytes(original),
+                Convert.FromBase64String((string)saved["signature"]), HashAlgorithmName.SHA1, RSASignaturePadding.Pkcs1);
         }
 
         private static bool Done(params string[] names)
@@ -83,6 +105,7 @@ namespace MITEVEX.Import.Tests
             // XML: the declaration in the customs namespace, each PDF numbered, renamed, signed and uploaded
             JObject xmlSaved = Saved("dec", Receipt("DEC", "Successed", "DecZip"));
             Assert.Equal("xml", (string)xmlSaved["format"]);
+            Assert.True(SignedByTheCard(xmlSaved));
             XNamespace dec = "http://www.chinaport.gov.cn/dec";
             var edocs = XElement.Parse((string)xmlSaved["data"]).Elements(dec + "EdocRealation").ToList();
             Assert.Equal(2, edocs.Count);
@@ -106,6 +129,29 @@ namespace MITEVEX.Import.Tests
             Assert.Equal("11", (string)json["preDecLicense"][0]["acmpFormNo"]);
             var doc = (JObject)((JArray)json["preDecDoc"]).Single();
             Assert.Equal(new[] { "invoice.pdf", "1", "F", "DECEDOC" }, new[] { "entOrigFileName", "attSeqNo", "uploadOpTypeCode", "bizTypeCode" }.Select(k => (string)doc[k]));
+        }
+
+        [Fact]
+        public void WrongCardPinGivesAFailedReceiptAndNothingIsSaved()
+        {
+            string outBox = Box("DEC", "OutBox");
+            Directory.CreateDirectory(outBox);
+            DecEnvelope("WrongPin").Save(Path.Combine(outBox, "WrongPin.xml"));
+            string saved = Path.Combine(Folder, "data", "biz", "dec");
+            Func<int> savedCount = () => Directory.Exists(saved) ? Directory.GetFiles(saved).Length : 0;
+            int before = savedCount();
+            client.Config.SetUserPin("12345678");
+            try
+            {
+                Assert.True(client.Run("Send-DEC", () => Files("DEC", "InBox", "Failed_WrongPin(*").Length == 1));
+            }
+            finally
+            {
+                client.Config.SetUserPin(Pin);
+            }
+
+            Assert.Contains("口令错误", Receipt("DEC", "Failed", "WrongPin").Element("failInfo").Value);
+            Assert.Equal(before, savedCount());
         }
 
         [Fact]

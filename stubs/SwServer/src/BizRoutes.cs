@@ -196,7 +196,7 @@ namespace SwServer
 
         /// <summary>
         /// Rows of a table: condition "1" or "" (all) or col='value' [and ...]; orderCondition
-        /// "col [desc]"; pageNum (from 1) and rowNum.
+        /// "col [desc]"; pageNum (from 1) and rowNum. A table this server does not know has no rows.
         /// </summary>
         private static void RealTimeQuery(HttpContext context, JObject user)
         {
@@ -205,7 +205,7 @@ namespace SwServer
             string file = Path.Combine(BizState.ConfDir, "codetable", table + ".json");
             if (!Regex.IsMatch(table, "^[A-Za-z0-9_]+$") || !File.Exists(file))
             {
-                Json(context, Fail("01", "参数表不存在:" + table));
+                Json(context, new JArray());
                 return;
             }
             IEnumerable<JToken> rows = BizState.Conf(Path.Combine("codetable", table + ".json"))["rows"];
@@ -293,7 +293,7 @@ namespace SwServer
                 File.WriteAllText(Path.Combine(folder, bizKey + ".json"), body.ToString(), Encoding.UTF8);
                 ((JArray)BizState.State["declarations"]).Add(new JObject
                 {
-                    { "bizKey", bizKey }, { "bizType", bizType }, { "user", user["accountName"] }, { "format", format },
+                    { "bizKey", bizKey }, { "bizType", bizType }, { "user", user["accountName"] },
                     { "msgType", body["msgType"] }, { "functionCode", body["functionCode"] }, { "savedTime", Now() }, { "delivered", false }
                 });
                 BizState.Save();
@@ -303,7 +303,8 @@ namespace SwServer
 
         /// <summary>
         /// The receipts of the user's saved declarations of a bizType (the header's data {"bizType":...}),
-        /// each handed out once; failCode 05 when there is none.
+        /// each handed out once; failCode 05 when there is none. Each receipt is a JSON document
+        /// {"Receipt":{...}}, whatever the declaration's format.
         /// </summary>
         private static void GetReceipt(HttpContext context, JObject user)
         {
@@ -326,8 +327,7 @@ namespace SwServer
                         { "bizKey", dec["bizKey"] }, { "msgType", dec["msgType"] }, { "functionCode", dec["functionCode"] },
                         { "retCode", "0" }, { "retInfo", "保存成功" }, { "noticeDate", dec["savedTime"] }
                     };
-                    object entry = (string)dec["format"] == "xml" ? (object)new XElement("Receipt", receipt.Properties().Select(p => new XElement(p.Name, (string)p.Value))).ToString(SaveOptions.DisableFormatting) : receipt;
-                    items.Add(new JObject { { "bizKey", dec["bizKey"] }, { "bizType", dec["bizType"] }, { "receipt", new JArray(entry) } });
+                    items.Add(new JObject { { "bizKey", dec["bizKey"] }, { "bizType", dec["bizType"] }, { "receipt", new JArray(new JObject { { "Receipt", receipt } }) } });
                     dec["delivered"] = true;
                 }
                 BizState.Save();

@@ -85,7 +85,11 @@ namespace MITEVEX.Task
         {
             lock (JobCollection.LockObj)
             {
-                JobCollection.Jobs.Add(eventData);
+                // A job that the manager already holds is not added again.
+                if (!JobCollection.Jobs.Contains(eventData))
+                {
+                    JobCollection.Jobs.Add(eventData);
+                }
             }
         }
         public void ClearAllJobs()
