@@ -26,9 +26,9 @@ namespace MITEVEX.Imp.Common
         /// <summary>
         /// Resolved once when the class is first used, so a missing "CardService" registration
         /// fails every member of this class. The same instance is locked around card calls, so
-        /// signing and batch checks never run at once.
+        /// signing and batch checks never run at once; the declaration signature (021) shares it.
         /// </summary>
-        static ICardService iCardService = ServiceLocator.Current.GetInstance<ICardService>("CardService");
+        public static ICardService iCardService = ServiceLocator.Current.GetInstance<ICardService>("CardService");
 
         /// <summary>
         /// 电子单证关联 预处理

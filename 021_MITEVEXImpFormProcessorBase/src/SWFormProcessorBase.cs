@@ -20,9 +20,6 @@ namespace MITEVEX.Imp.FormProcessorBase
         public ICardService CardService { get; set; }
         public ICommunicationService CommunicationService { get; set; }
 
-        // 卡的操作(开卡到清理环境)不交错
-        private static readonly object cardLock = new object();
-
         /// <summary>
         /// Null or empty means schemas are read from the default location, not a modules subfolder.
         /// </summary>
@@ -226,8 +223,8 @@ namespace MITEVEX.Imp.FormProcessorBase
                 originalText = buildOriginalString.ToString();   
 
                 // 用卡对原文加签: 开卡, 校验卡pin, 签名, 清理环境; 失败信息放入errMsg
-                ICardService card = CardService ?? ServiceLocator.Current.GetInstance<ICardService>("CardService");
-                lock (cardLock)
+                ICardService card = CardService ?? EdocRealation.iCardService;
+                lock (card)
                 {
                     try
                     {
