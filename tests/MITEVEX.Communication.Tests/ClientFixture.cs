@@ -60,9 +60,7 @@ namespace MITEVEX.Communication.Tests
         public ClientFixture()
         {
             string folder = AppDomain.CurrentDomain.BaseDirectory;
-            SetConfig("Routing.xml", x => x.Descendants("Item").Single(i => (string)i.Attribute("Name") == "Port").SetAttributeValue("Value", Port));
-            SetConfig("Transactions.xml", x => x.Descendants("Transaction").Single(t => (string)t.Attribute("Id") == "SW.WSS.Local")
-                .Descendants("Par").Single(p => (string)p.Attribute("Name") == "BaseAddress").SetAttributeValue("Value", "ws://127.0.0.1:" + LocalComponent.Port));
+            server.PointClientHere();
 
             var catalog = new AggregateCatalog(
                 new AssemblyCatalog(typeof(Microsoft.Practices.Prism.MefExtensions.Modularity.MefModuleManager).Assembly),
@@ -92,14 +90,6 @@ namespace MITEVEX.Communication.Tests
             dataLayer.User.Load(json);
             dataLayer.ClientInformation = new ClientInformation { HDInfo = new ClientHDInfo(), AreaInfo = new Area { AreaCode = "2200", AreaServer = ServerUrl } };
             dataLayer.Cookies = "JSESSIONID=" + (string)JObject.Parse(json)["sessionId"];
-        }
-
-        private static void SetConfig(string file, Action<XDocument> change)
-        {
-            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file);
-            var doc = XDocument.Load(path);
-            change(doc);
-            doc.Save(path);
         }
 
         public void Dispose()

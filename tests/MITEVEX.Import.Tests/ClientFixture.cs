@@ -69,9 +69,7 @@ namespace MITEVEX.Import.Tests
             // the client runs in its folder (the XSDs are read from modules\BatchImport\XSD there)
             Environment.CurrentDirectory = Folder;
 
-            SetConfig("Routing.xml", x => x.Descendants("Item").Single(i => (string)i.Attribute("Name") == "Port").SetAttributeValue("Value", Port));
-            SetConfig("Transactions.xml", x => x.Descendants("Transaction").Single(t => (string)t.Attribute("Id") == "SW.WSS.Local")
-                .Descendants("Par").Single(p => (string)p.Attribute("Name") == "BaseAddress").SetAttributeValue("Value", "ws://127.0.0.1:" + LocalComponent.Port));
+            server.PointClientHere();
 
             var catalog = new AggregateCatalog(new DirectoryCatalog(Path.Combine(Folder, "Modules")));
             foreach (string name in new[] { "Microsoft.Practices.Prism", "Microsoft.SW.Common", "Microsoft.SW.CommunicationServices", "MITEVEX.Task",
@@ -170,14 +168,6 @@ namespace MITEVEX.Import.Tests
             Directory.CreateDirectory(Path.Combine(Folder, "data", "config"));
             XmlHelper.SaveObject2XmlFile(shipped, Path.Combine(Folder, "data", "config", "DFWJobSettings.xml"));
             Config.SetUserPin(Pin);
-        }
-
-        private static void SetConfig(string file, Action<XDocument> change)
-        {
-            string path = Path.Combine(Folder, "Config", file);
-            var doc = XDocument.Load(path);
-            change(doc);
-            doc.Save(path);
         }
 
         public void Dispose()

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace TelraLia.Tests
 {
@@ -66,6 +67,25 @@ namespace TelraLia.Tests
                 Thread.Sleep(50);
             }
             throw new TimeoutException("SwServer did not log the line; it logged:\n" + string.Join("\n", Lines));
+        }
+
+        /// <summary>
+        /// Points the client's settings beside the tests at this server (Config\Routing.xml, module SW)
+        /// and at the in-process local component (Config\Transactions.xml, SW.WSS.Local).
+        /// </summary>
+        public void PointClientHere()
+        {
+            SetConfig("Routing.xml", x => x.Descendants("Item").Single(i => (string)i.Attribute("Name") == "Port").SetAttributeValue("Value", Port));
+            SetConfig("Transactions.xml", x => x.Descendants("Transaction").Single(t => (string)t.Attribute("Id") == "SW.WSS.Local")
+                .Descendants("Par").Single(p => (string)p.Attribute("Name") == "BaseAddress").SetAttributeValue("Value", "ws://127.0.0.1:" + LocalComponent.Port));
+        }
+
+        private static void SetConfig(string file, Action<XDocument> change)
+        {
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config", file);
+            var doc = XDocument.Load(path);
+            change(doc);
+            doc.Save(path);
         }
 
         public void Dispose()
