@@ -416,7 +416,7 @@ namespace TelraLia.Plugin.RA.Security
             // that many bytes are copied and decoded as UTF-8.
             uint nPublicKeyLen = 1000;
             byte[] szPublicKeyTmp = new byte[nPublicKeyLen];
-            uint rc = _APP_GetPublicKey(szPublicKeyTmp, ref nPublicKeyLen, SGD_SM2);
+            uint rc = _APP_GetPublicKey(szPublicKeyTmp, ref nPublicKeyLen, aSymAlgoID);
             if (rc == 0)
             {
                 pubKeyByteArray = new byte[nPublicKeyLen];
