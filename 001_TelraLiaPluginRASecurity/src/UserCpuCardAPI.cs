@@ -71,6 +71,9 @@ namespace TelraLia.Plugin.RA.Security
         [DllImport("UserCpuCardApi.dll", EntryPoint = "RA_GetVersion")]
         private static extern String _RA_GetVersion();
 
+        [DllImport("UserCpuCardApi.dll", EntryPoint = "RA_GetVersion")]
+        private static extern IntPtr _RA_GetVersionPtr();
+
         //功能：获取卡上CAID信息
         //参数：
         //    lReader:int 输入 读卡器句柄，0表示获取插入卡的CAID信息
@@ -442,7 +445,7 @@ namespace TelraLia.Plugin.RA.Security
         /// <returns></returns>
         public static String RA_GetVersion()
         {
-            String ret = _RA_GetVersion();
+            String ret = Marshal.PtrToStringAnsi(_RA_GetVersionPtr());
             return ret;
         }
 
@@ -982,7 +985,7 @@ namespace TelraLia.Plugin.RA.Security
             UInt32 nPublicKeyLen = 1000;    //标准文档中生成的PEM密钥，base64解码后是1000字节,这里长度只是个大致长度
             Byte[] szPublicKey = new Byte[nPublicKeyLen];
 
-            UInt32 ret = UserCpuCardAPI._RA_GetPublicKey(szPublicKey, ref nPublicKeyLen, 0x00020100);
+            UInt32 ret = UserCpuCardAPI._RA_GetPublicKey(szPublicKey, ref nPublicKeyLen, aSymAlgoID);
             if (ret != 0)
             {
                 pubKeyByteArray = new Byte[0];
@@ -1010,7 +1013,7 @@ namespace TelraLia.Plugin.RA.Security
             UInt32 nPublicKeyLen = 1000;    //标准文档中生成的PEM密钥，base64解码后是1000字节,这里长度只是个大致长度
             Byte[] szPublicKey = new Byte[nPublicKeyLen];
 
-            UInt32 ret = UserCpuCardAPI._RA_GenKeyPair(szPublicKey, ref nPublicKeyLen, 0x00020100);
+            UInt32 ret = UserCpuCardAPI._RA_GenKeyPair(szPublicKey, ref nPublicKeyLen, aSymAlgoID);
             if (ret != 0)
             {
                 pubKeyByteArray = new Byte[0];
@@ -1042,13 +1045,13 @@ namespace TelraLia.Plugin.RA.Security
                                              string EnvDataPEM, string CardInfoPEM, string AdminPassWd)
         {
             // Every PEM argument is encoded as UTF-8. Only the environment data, card info and
-            // admin PIN get explicit lengths, so the certificate buffers are passed without a
-            // length.
-            Byte[] szSignCert = utf8Encoding.GetBytes(SignCertPEM);
-            Byte[] szEnvCert = utf8Encoding.GetBytes(EnvCertPEM);
-            Byte[] szCaSignKey = utf8Encoding.GetBytes(CASignKeyPEM);
-            Byte[] szCaEnvKey = utf8Encoding.GetBytes(CAEnvKeyPEM);
-            Byte[] szKmsKey = utf8Encoding.GetBytes(KmsKeyPEM);
+            // admin PIN get explicit lengths, so the certificate buffers end with a zero byte
+            // instead.
+            Byte[] szSignCert = utf8Encoding.GetBytes(SignCertPEM + "\0");
+            Byte[] szEnvCert = utf8Encoding.GetBytes(EnvCertPEM + "\0");
+            Byte[] szCaSignKey = utf8Encoding.GetBytes(CASignKeyPEM + "\0");
+            Byte[] szCaEnvKey = utf8Encoding.GetBytes(CAEnvKeyPEM + "\0");
+            Byte[] szKmsKey = utf8Encoding.GetBytes(KmsKeyPEM + "\0");
             Byte[] szEnvData = utf8Encoding.GetBytes(EnvDataPEM);
             UInt32 nEnvDataLen = (UInt32)szEnvData.Length;
             Byte[] szCardInfo = utf8Encoding.GetBytes(CardInfoPEM);

@@ -35,10 +35,10 @@ static const vc_codes_t codes = {
 
 static vc_session_t session = { PTHREAD_MUTEX_INITIALIZER, "" };
 
-/* The caller frees the string (the marshaller does). */
-char *RA_GetVersion(void)
+/* The string is owned by the library; the caller only reads it. */
+const char *RA_GetVersion(void)
 {
-    return strdup("UserCpuCardApi 1.0.0 (stand-in)");
+    return "UserCpuCardApi 1.0.0 (stand-in)";
 }
 
 UINT RA_GetCardIDFromCard(int lReader, unsigned char *szCardID, UINT *nCardIDLen)
