@@ -64,6 +64,7 @@ namespace TelraLia.Pub.WebSocketServer.main
             if (e.CloseReason == CloseReason.UserClosing
                 || e.CloseReason == CloseReason.FormOwnerClosing)
             {
+                e.Cancel = true;
                 this.ShowInTaskbar = false;
                 this.Hide(); //API 〔TELRALIA-右下角云桥UI一闪而过问题修改〕
             }
