@@ -3,6 +3,7 @@ using TelraLia.Pub.Utils.util;
 using TelraLia.Pub.WebSocketServer.entity;
 using System;
 using System.IO;
+using System.Linq;
 using System.Management;
 using System.Reflection;
 using System.Windows.Forms;
@@ -88,11 +89,14 @@ namespace TelraLia.Pub.WebSocketServer.usbdevice
                     if (deviceInfo.Contains(usbString))
                     {
 
-                        foreach (Form frm in Application.OpenForms)
+                        foreach (Form frm in Application.OpenForms.Cast<Form>().ToArray())
                         {
                             if (frm is USBKeyRemind)
                             {
-                                frm.Close();
+                                if (frm.InvokeRequired)
+                                    frm.BeginInvoke(new Action(frm.Close));
+                                else
+                                    frm.Close();
 
                             }
 
