@@ -43,6 +43,8 @@ namespace TelraLia.Plugin.JSCA.Security
         public static IntPtr hCryptProv = IntPtr.Zero;
         public static IntPtr hKey = IntPtr.Zero;
         public static IntPtr hHash = IntPtr.Zero;
+        // Container-less handle that carries the container enumeration across calls.
+        private static IntPtr hEnumProv = IntPtr.Zero;
 
         //签名标签,加密标签
         private const String SIGN_LAB = "Digital Signature";
@@ -73,11 +75,12 @@ namespace TelraLia.Plugin.JSCA.Security
         }
 
         /// <summary>
-        /// Opens the key starting from the first container. Returns true even when no container
-        /// with a signing-only certificate is found.
+        /// Opens the key starting from the first container, after releasing any handles still
+        /// held. Returns false when no container without an encryption certificate is found.
         /// </summary>
         public static bool _jsInitEnv() {
             bool bl = false;
+            _jsClearEnv();
 	        //取所有当前名称的容器
             bl = _jsGetKeyInContainer(Crypt32.CRYPT_FIRST);
 	        return bl;
@@ -90,9 +93,17 @@ namespace TelraLia.Plugin.JSCA.Security
         /// </summary>
         public static bool _jsGetKeyInContainer(int order){
             //获取当前USB key的私钥容器
-            if (!Crypt32.CryptAcquireContext(out hCryptProv, null, JSCA_PROVNAME, Crypt32.PROV_RSA_FULL, Crypt32.CRYPT_MACHINE_KEYSET | Crypt32.CRYPT_SILENT))
+            if (order == Crypt32.CRYPT_FIRST || hEnumProv == IntPtr.Zero)
             {
-                return false;
+                if (hEnumProv != IntPtr.Zero)
+                {
+                    Crypt32.CryptReleaseContext(hEnumProv, 0);
+                    hEnumProv = IntPtr.Zero;
+                }
+                if (!Crypt32.CryptAcquireContext(out hEnumProv, null, JSCA_PROVNAME, Crypt32.PROV_RSA_FULL, Crypt32.CRYPT_MACHINE_KEYSET | Crypt32.CRYPT_SILENT))
+                {
+                    return false;
+                }
             }
 
             // capacity is in and out: it gives the buffer size going in and the name length coming
@@ -102,7 +113,7 @@ namespace TelraLia.Plugin.JSCA.Security
 
             //Get the first container. Use dwFlags=CRYPT_FIRST in all subsequent calls to CryptGetProvParam(),
             //then be equal to CRYPT_NEXT to get the remaining containers.
-            if (!Crypt32.CryptGetProvParam(hCryptProv, Crypt32.PP_ENUMCONTAINERS, sb, ref capacity, order))
+            if (!Crypt32.CryptGetProvParam(hEnumProv, Crypt32.PP_ENUMCONTAINERS, sb, ref capacity, order))
             {
                 return false;
             }           
@@ -110,8 +121,8 @@ namespace TelraLia.Plugin.JSCA.Security
             String strKeyContainerName = sb.ToString();
             logger.WriteInfoLog(MethodBase.GetCurrentMethod(), "枚举的容器名：" + strKeyContainerName);
 
-            // This second acquire overwrites hCryptProv with a handle bound to the enumerated
-            // container. The container-less handle from the first acquire is not released here.
+            // This second acquire puts a handle bound to the enumerated container into
+            // hCryptProv. The container-less handle stays in hEnumProv for the enumeration.
             if (!Crypt32.CryptAcquireContext(out hCryptProv, strKeyContainerName, JSCA_PROVNAME, Crypt32.PROV_RSA_FULL, Crypt32.CRYPT_MACHINE_KEYSET | Crypt32.CRYPT_SILENT))
             {
                 return false;
@@ -161,11 +172,12 @@ namespace TelraLia.Plugin.JSCA.Security
                 }
             }
 
-            if (extMap.ContainsKey(KEY_USE))
+            System.Security.Cryptography.X509Certificates.X509KeyUsageExtension keyUsageExt = ec["2.5.29.15"] as System.Security.Cryptography.X509Certificates.X509KeyUsageExtension;
+            if (keyUsageExt != null)
             {
                 // A certificate whose key usage contains "Key Encipherment" belongs to an
                 // encryption container, so it is released and the next container is tried.
-                if (extMap[KEY_USE].ToLower().Contains(ENC_LAB.ToLower()))
+                if ((keyUsageExt.KeyUsages & System.Security.Cryptography.X509Certificates.X509KeyUsageFlags.KeyEncipherment) != 0)
                 {
                     if (hKey != IntPtr.Zero)
                     {
@@ -177,10 +189,8 @@ namespace TelraLia.Plugin.JSCA.Security
                     }
                     hKey = IntPtr.Zero;
                     hCryptProv = IntPtr.Zero;
-                    // The result of the recursive call is ignored: whatever it returns, this call
-                    // returns true, and hKey/hCryptProv hold whatever the recursion left, which
-                    // may be zero.
-                    _jsGetKeyInContainer(Crypt32.CRYPT_NEXT);  
+                    // The result of the recursive call is what this call returns.
+                    return _jsGetKeyInContainer(Crypt32.CRYPT_NEXT);
                 }
             }            
             return true;
@@ -230,8 +240,8 @@ namespace TelraLia.Plugin.JSCA.Security
         }
 
         /// <summary>
-        /// Destroys the hash, then the key, then releases the provider. The fields are not reset to
-        /// zero, so a second call gets the same handles again.
+        /// Destroys the hash, then the key, then releases the provider and the enumeration handle.
+        /// Each field is reset to zero afterwards.
         /// </summary>
         public static void _jsClearEnv()
         {
@@ -248,6 +258,14 @@ namespace TelraLia.Plugin.JSCA.Security
 			{
 				Crypt32.CryptReleaseContext(hCryptProv, 0);
 			}
+			if (hEnumProv != IntPtr.Zero)
+			{
+				Crypt32.CryptReleaseContext(hEnumProv, 0);
+			}
+			hHash = IntPtr.Zero;
+			hKey = IntPtr.Zero;
+			hCryptProv = IntPtr.Zero;
+			hEnumProv = IntPtr.Zero;
         }
 
         public static ResultType JSCASignData(Dictionary<String, Object> args)
