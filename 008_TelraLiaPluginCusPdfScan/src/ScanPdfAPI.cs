@@ -60,6 +60,9 @@ namespace TelraLia.Plugin.Cus.PdfScan
                 Edoc_Code_Name = "委托报关协议";
             }
 
+            // Held across scan, sign and release so another caller cannot free the library mid-scan.
+            lock (FormStaticCache.mainForm)
+            {
             try
             {
                 Hashtable htResult;
@@ -146,6 +149,7 @@ namespace TelraLia.Plugin.Cus.PdfScan
                         return null;
                     }));
                 }
+            }
             }
             return filepath;
         }
