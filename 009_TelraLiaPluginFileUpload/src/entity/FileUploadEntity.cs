@@ -59,7 +59,7 @@ namespace TelraLia.Plugin.FileUpload.entity
         /// <summary>
         /// 已上传文件大小
         /// </summary>
-        private volatile int _finishSize;
+        private long _finishSize;
         /// <summary>
         /// 文件上传后 错误日志或返回url地上
         /// </summary>
@@ -237,15 +237,12 @@ namespace TelraLia.Plugin.FileUpload.entity
             {
                 if (FormStaticCache.mainForm == null)
                 {
-                    // The backing field is an int, so Convert.ToInt32 throws OverflowException
-                    // once more than int.MaxValue bytes (about 2 GB) are reported, even though
-                    // fileSize is a long.
-                    this._finishSize = Convert.ToInt32(value);
+                    // The backing field is a long, like fileSize, so files over 2 GB are tracked.
+                    this._finishSize = value;
                     return;
                 }
-                // The conversion runs inside the queued delegate, so an overflow is raised on the
-                // UI thread and never reaches the thread that set the value.
-                FormStaticCache.mainForm.BeginInvoke(new MethodInvoker(delegate { this._finishSize = Convert.ToInt32(value); }));
+                // The write is queued to the UI thread.
+                FormStaticCache.mainForm.BeginInvoke(new MethodInvoker(delegate { this._finishSize = value; }));
             }
         }
         /// <summary>
