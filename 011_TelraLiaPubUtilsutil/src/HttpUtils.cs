@@ -62,11 +62,11 @@ namespace TelraLia.Pub.Utils.util
                 string[] tmpStrs;
                 foreach (string strTmp in sessionKVStrs)
                 {
-                    // Split('=') cuts a value that itself contains "=" at the first "=" after the
-                    // name, so only the part up to the next "=" is kept.
-                    tmpStrs = strTmp.Trim().Split('=');
+                    // Only the first "=" separates name and value, so a value that itself
+                    // contains "=" is kept whole.
+                    tmpStrs = strTmp.Trim().Split(new char[] { '=' }, 2);
                     Cookie ck = new Cookie(tmpStrs[0].Trim(), tmpStrs[1].Trim());
-                    ck.Domain = url1.Authority;
+                    ck.Domain = url1.Host;
                     cc.Add(ck);
                 }
                 request.CookieContainer = cc;
@@ -113,11 +113,14 @@ namespace TelraLia.Pub.Utils.util
                 else
                 {
                     errMsg = "从" + url + "下载文件,服务器返回的HttpResponse状态码为:" + httpWebResponse.StatusCode;
+                    httpWebResponse.Close();
                     return new byte[0];
                 }
             }
             catch (Exception ex)
             {
+                WebException wex = ex as WebException;
+                if (wex != null && wex.Response != null) wex.Response.Close();
                 errMsg = "从" + url + "下载文件报错:" + ex.Message;
                 return new byte[0];
             }
@@ -287,7 +290,7 @@ namespace TelraLia.Pub.Utils.util
                 {
                     // The file is opened at the moment the body is written. A missing file throws
                     // part-way through, leaving a partly written body in os.
-                    using (FileStream fis = new FileStream((String)val, FileMode.Open))
+                    using (FileStream fis = new FileStream((String)val, FileMode.Open, FileAccess.Read))
                     {
                         InternalCopyTo(fis, os, 81920);
                     }
@@ -466,10 +469,9 @@ namespace TelraLia.Pub.Utils.util
                     continue;
                 }
 
-                // Characters up to 255 are encoded as one %XX of their code point, not as UTF-8.
-                // For example 'é' (0xE9) gives %E9, while characters above 255 go through UTF-8
-                // below.
-                if (ch <= 255)
+                // Other ASCII characters are encoded as one %XX of their code point, while
+                // characters above 127 go through UTF-8 below. For example 'é' gives %C3%A9.
+                if (ch <= 127)
                 {
                     switch (ch)
                     {

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Xml;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -41,6 +43,37 @@ namespace TelraLia.Plugin.Cus.Pdf.Tests
             Assert.Equal("000", (string)result["Data"][0]["retcode"]);
             Assert.Equal("报关单", (string)result["Data"][0]["fileName"]);
             Assert.Equal("1", (string)result["Data"][0]["pagecount"]);
+        }
+
+        // A PDF from a web server on a port of its own, fetched with a session cookie whose value
+        // ends in '='.
+        [Fact]
+        public void PdfViewFetchesAUrlWithTheSessionCookie()
+        {
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string cookie = null;
+            using (var server = new HttpListener())
+            {
+                server.Prefixes.Add("http://127.0.0.1:" + port + "/");
+                server.Start();
+                server.BeginGetContext(ar =>
+                {
+                    var context = server.EndGetContext(ar);
+                    cookie = context.Request.Headers["Cookie"];
+                    var pdf = MakePdf("web");
+                    context.Response.OutputStream.Write(pdf, 0, pdf.Length);
+                    context.Response.Close();
+                }, null);
+
+                var result = Call("cuspdfsign_PdfView", new { filePath = "http://127.0.0.1:" + port + "/p.pdf", cookies = "JSESSIONID=YWJj=", title = "报关单" });
+
+                Assert.True((bool)result["Result"], result.ToString());
+                Assert.Equal("1", (string)result["Data"][0]["pagecount"]);
+                Assert.Equal("JSESSIONID=YWJj=", cookie);
+            }
         }
 
         [Fact]
