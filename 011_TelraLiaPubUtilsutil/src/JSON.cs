@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 
 namespace TelraLia.Pub.Utils.util
@@ -177,11 +178,11 @@ namespace TelraLia.Pub.Utils.util
                     if (i > 0) { sb.Append(','); }
                     if (!forceQuoteName && isValidID(key.ToString()))
                     {
-                        // The key is appended without escaping in both branches, so a quote inside
-                        // a quoted key is not escaped.
+                        // Unquoted keys are valid identifiers; quoted keys are escaped like
+                        // string values.
                         sb.Append(key).Append(':');
                     }
-                    else { sb.Append('"').Append(key).Append('"').Append(':'); }
+                    else { toJsString(sb, key.ToString(), '"', "<>"); sb.Append(':'); }
 
                     // Nested values always use the default quoting, so forceQuoteName applies only
                     // to the top level.
@@ -221,7 +222,7 @@ namespace TelraLia.Pub.Utils.util
                 sb.Append(v.ToString().ToLower());
                 return;
             }
-            else { sb.Append(v == null ? "null" : v.ToString()); }
+            else { sb.Append(v == null ? "null" : Convert.ToString(v, CultureInfo.InvariantCulture)); }
         }
 
         /// <summary>
