@@ -72,7 +72,12 @@ namespace Microsoft.SW.CommunicationServices
             {
                 // Cookies are copied from the data layer once, at Init time. Init must therefore
                 // run before Send, and later changes in the data layer are not picked up.
-                var cookies = GetCookies(new Uri(BaseAddress));
+                var cookieAddress = BaseAddress;
+                if (!string.IsNullOrEmpty(cookieAddress) && !cookieAddress.StartsWith("http") && !cookieAddress.StartsWith("https"))
+                {
+                    cookieAddress = "http://" + cookieAddress;
+                }
+                var cookies = GetCookies(new Uri(cookieAddress));
                 _Handler.CookieContainer.Add(cookies);
             }
         }
@@ -113,7 +118,7 @@ namespace Microsoft.SW.CommunicationServices
                     request.Content = new StringContent(data.ToString(), Encoding.UTF8, "application/json");
                 }
             }
-            LogHelper.Log<CommunicationService>(string.Format("{0}请求数据：", reqUri) + data.ToString());
+            LogHelper.Log<CommunicationService>(string.Format("{0}请求数据：", reqUri) + Convert.ToString(data));
             if (reqHeader != null && reqHeader.Count > 0)
             {
                 LogHelper.Log<CommunicationService>(string.Format("{0}Request请求头：", reqUri) + reqHeader.ToString());
