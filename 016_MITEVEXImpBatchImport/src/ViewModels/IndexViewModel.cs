@@ -46,7 +46,7 @@ namespace MITEVEX.Imp.BatchImport.ViewModels
             base.exit();
             //close MainRegion
             var targetRegion = _regionManager.Regions["MainRegion"];
-            foreach (var _view in targetRegion.Views)
+            foreach (var _view in targetRegion.Views.ToList())
             {
                 // Only Index views are removed. Any other view in MainRegion stays open.
                 if (_view.GetType() == typeof(MITEVEX.Imp.BatchImport.Views.Index))//need remove
