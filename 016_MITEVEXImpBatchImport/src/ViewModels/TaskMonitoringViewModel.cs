@@ -105,6 +105,10 @@ namespace MITEVEX.Imp.BatchImport.ViewModels
             // may already be stopped when the loop reaches it.
             EventAggregatorRepository.EventAggregator.GetEvent<UserCookieTimeoutEvent>().Subscribe((data) =>
             {
+                if (JobsWithKey == null)
+                {
+                    return;
+                }
                 bool hasStoped = false;//是否有job被停止
                 foreach (var key in JobsWithKey.Keys)
                 {
