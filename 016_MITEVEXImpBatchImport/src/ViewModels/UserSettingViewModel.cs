@@ -91,7 +91,15 @@ namespace MITEVEX.Imp.BatchImport.ViewModels
                     }
                     // Saved first. The folders are then created from the paths in sendConfigInfo.
                     jobConfigurationService.SaveAllJobConfigurations(sendConfigInfo);
-                    CreateAllFolders();
+                    try
+                    {
+                        CreateAllFolders();
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(ex.Message, "错误提示", MessageBoxButton.OK, MessageBoxImage.Error);
+                        return;
+                    }
                     MessageBox.Show("修改配置成功！", "提示", MessageBoxButton.OK, MessageBoxImage.Information);
                 }
             });
