@@ -143,6 +143,10 @@ namespace MITEVEX.Imp.Common
             {
                 sb.Append(ex.Message);
             }
+            finally
+            {
+                reader.Close();
+            }
             if (sb.Length > 0)
             {
                 ret.Element("code").Value = "1";
