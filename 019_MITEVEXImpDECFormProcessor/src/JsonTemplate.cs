@@ -277,7 +277,8 @@ namespace MITEVEX.Imp.DECFormProcessor
         ""cusCiqNo"" :""333333333"",
         ""gNo"" :2
     }}
-],
+]
+},
 
 ""preDecContainer"":[
     {
