@@ -37,6 +37,12 @@ namespace MITEVEX.Imp.JobConfigService
             try
             {
                 rwl.EnterReadLock();
+                if (cacheSendConfig == null)
+                {
+                    userPin = null;
+                    return null;
+                }
+
                 userPin = cacheSendConfig.UserPin;
                 var formSetting = cacheSendConfig.FormSettings.Where(p => p.SystemId == systemId).FirstOrDefault();
                 if (formSetting != null)
@@ -79,7 +85,10 @@ namespace MITEVEX.Imp.JobConfigService
             {
                 rwl.EnterWriteLock();
                 jobConfigurationRepository.SaveUserPin(userPin);
-                cacheSendConfig.UserPin = userPin;
+                if (cacheSendConfig != null)
+                {
+                    cacheSendConfig.UserPin = userPin;
+                }
             }
             finally
             {
