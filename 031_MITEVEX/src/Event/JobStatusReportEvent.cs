@@ -11,13 +11,12 @@ namespace MITEVEX.Event
     }
 
     /// <summary>
-    /// Only Progress and Message have setters; JobName and Stuatus are get-only with no constructor
-    /// to assign them.
+    /// JobName, Stuatus, Progress and Message all have setters so a publisher can assign them.
     /// </summary>
     public class JobStatusReportEventData
     {
-        public string JobName { get;  }
-        public string Stuatus { get;   }
+        public string JobName { get; set; }
+        public string Stuatus { get; set; }
         public double Progress { get; set; }
         public string Message { get; set; }
     }
