@@ -60,21 +60,21 @@ namespace MITEVEX.Module.Core
                     // Every session field is read from User.XmlInfo, so User.Load must have run
                     // before this setter is called.
                     this.ServerAdress = _clientInformation?.AreaInfo?.AreaServer;
-                    // First() throws when the element is missing. The catch then leaves this and
-                    // all later fields unset.
-                    this.SessionId = this.User?.XmlInfo?.Descendants("sessionId")?.First()?.Value;
-                    this.PlatId = this.User?.XmlInfo?.Descendants("platId")?.First()?.Value;
-                    this.PlatName = this.User?.XmlInfo?.Descendants("platName")?.First()?.Value;
-                    this.EtpsName = this.User?.XmlInfo?.Descendants("etps_name")?.First()?.Value;
-                    this.LoginType = this.User?.XmlInfo?.Descendants("login_type")?.First()?.Value;
-                    this.AccountId = this.User?.XmlInfo?.Descendants("accountId")?.First()?.Value;
+                    // FirstOrDefault() gives null when the element is missing, so this and
+                    // all later fields are still read.
+                    this.SessionId = this.User?.XmlInfo?.Descendants("sessionId")?.FirstOrDefault()?.Value;
+                    this.PlatId = this.User?.XmlInfo?.Descendants("platId")?.FirstOrDefault()?.Value;
+                    this.PlatName = this.User?.XmlInfo?.Descendants("platName")?.FirstOrDefault()?.Value;
+                    this.EtpsName = this.User?.XmlInfo?.Descendants("etps_name")?.FirstOrDefault()?.Value;
+                    this.LoginType = this.User?.XmlInfo?.Descendants("login_type")?.FirstOrDefault()?.Value;
+                    this.AccountId = this.User?.XmlInfo?.Descendants("accountId")?.FirstOrDefault()?.Value;
 
-                    var cards = this.User?.XmlInfo?.Descendants("cards")?.First()?.Value;
+                    var cards = this.User?.XmlInfo?.Descendants("cards")?.FirstOrDefault()?.Value;
                     // Cards keeps its old value when the list is blank. Otherwise a "$"-separated
                     // value such as "a$b" becomes ["a", "b"].
                     if (!string.IsNullOrWhiteSpace(cards))
                         this.Cards = cards.Split('$');
-                    // This is the only field read with FirstOrDefault, so a missing USER_PIN gives
+                    // Like the fields above, this is read with FirstOrDefault, so a missing USER_PIN gives
                     // null instead of throwing.
                     this.UserPin = this.User?.XmlInfo?.Descendants("USER_PIN")?.FirstOrDefault()?.Value;
                 }
