@@ -138,7 +138,7 @@ namespace MITEVEX.Module.Core.Base
                         break;
                 }
 
-                if (res == 0)
+                if (res >= 0)
                 {
                     return true;
                 }
