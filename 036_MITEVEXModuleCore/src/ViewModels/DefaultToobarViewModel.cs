@@ -93,15 +93,15 @@ namespace MITEVEX.Module.Core.ViewModels
             this._regionManager.RequestNavigate("MainRegion", "StartPage");
             //清空菜单
             var region = _regionManager.Regions["ToolbarRegion"];
-            // Removes views while enumerating Views; this relies on the region's view collection
-            // tolerating removal during iteration.
-            foreach (var view in region.Views)
+            // Removes views while enumerating a copy of Views, so removal does not disturb the
+            // iteration.
+            foreach (var view in region.Views.ToList())
             {
                 region.Remove(view);
             }
             //清空导航
             var nav = _regionManager.Regions["NavigationRegion"];
-            foreach (var view in nav.Views)
+            foreach (var view in nav.Views.ToList())
             {
                 nav.Remove(view);
             }
