@@ -36,14 +36,17 @@ namespace MITEVEX.Task
             List<Microsoft.SW.Event.Task.Job> jobCollection = JobCollection.Jobs;
             // Count is re-read on each pass, because jobs can be added or removed while the loop
             // runs.
-            for (int index = 0; index < jobCollection.Count; index++)
+            lock (JobCollection.LockObj)
             {
-                Microsoft.SW.Event.Task.Job job = jobCollection[index];
-                // Only NotActive jobs are dispatched; Inprogress, Ready and Success jobs wait.
-                if (job != null && job.Status == JobStatus.NotActive)
+                for (int index = 0; index < jobCollection.Count; index++)
                 {
-                    // Each job gets its own task, so a slow callback does not delay the others.
-                    System.Threading.Tasks.Task.Factory.StartNew(() => RunJob(job));
+                    Microsoft.SW.Event.Task.Job job = jobCollection[index];
+                    // Only NotActive jobs are dispatched; Inprogress, Ready and Success jobs wait.
+                    if (job != null && job.Status == JobStatus.NotActive)
+                    {
+                        // Each job gets its own task, so a slow callback does not delay the others.
+                        System.Threading.Tasks.Task.Factory.StartNew(() => RunJob(job));
+                    }
                 }
             }
         }
@@ -58,7 +61,10 @@ namespace MITEVEX.Task
                 // status the callback returned.
                 if (status == ExecutionStatus.Success || status == ExecutionStatus.Failure)
                 {
-                    JobCollection.Jobs.Remove(job);
+                    lock (JobCollection.LockObj)
+                    {
+                        JobCollection.Jobs.Remove(job);
+                    }
                 }
             }
 
