@@ -3,6 +3,7 @@ using System.IO;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text;
+using Microsoft.Win32;
 
 namespace norlatec.main.SetAccessControl
 {
@@ -40,7 +41,10 @@ namespace norlatec.main.SetAccessControl
                 // backslash, so an entry stored without it still counts as present. A PATH of 1024
                 // or more characters is left unchanged.
                 old_path = "%IKEY_PATH%;" + old_path;
-                Environment.SetEnvironmentVariable("PATH", old_path, EnvironmentVariableTarget.Machine);
+                using (RegistryKey envKey = Registry.LocalMachine.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\Environment"))
+                {
+                    envKey.SetValue("PATH", old_path, RegistryValueKind.ExpandString);
+                }
             }
 
             WindowsIdentity _identity = WindowsIdentity.GetCurrent();

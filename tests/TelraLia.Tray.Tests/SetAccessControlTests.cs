@@ -9,7 +9,7 @@ namespace TelraLia.Tray.Tests
     public class SetAccessControlTests
     {
         // 042 backs up the machine PATH beside itself (GBK). Under Mono there are no machine
-        // variables, so the backup is empty and the machine writes are ignored.
+        // variables, so the backup is empty; the new PATH goes into Mono's own registry.
         [Fact]
         public void BacksUpTheMachinePathBesideTheProgram()
         {
