@@ -19,8 +19,12 @@ namespace Microsoft.SW.Common.HttpUtility
         /// <returns>返回Request对象</returns>
         public static HttpWebRequest GetRequest(string datasetsUri, string method, string accessToken)
         {
-            // The access token parameter is not applied to the request.
+            // The access token parameter is sent as a bearer authorization header.
             HttpWebRequest request = WebRequest.Create(datasetsUri) as HttpWebRequest;
+            if (!string.IsNullOrEmpty(accessToken))
+            {
+                request.Headers.Add("Authorization", String.Format("Bearer {0}", accessToken));
+            }
             request.KeepAlive = true;
             request.Method = method;
             // A content length of zero fits requests with no body; PostRequest overwrites it with
