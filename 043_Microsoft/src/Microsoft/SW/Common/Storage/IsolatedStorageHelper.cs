@@ -40,9 +40,9 @@ namespace Microsoft.SW.Common.Storage
                }
                try
                {
-                    // OpenOrCreate does not truncate, so writing shorter data over a longer
-                    // existing file leaves the old trailing bytes in place.
-                    using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(file, FileMode.OpenOrCreate, isFile))
+                    // Create truncates an existing file, so writing shorter data over a longer
+                    // existing file leaves no old trailing bytes in place.
+                    using (IsolatedStorageFileStream stream = new IsolatedStorageFileStream(file, FileMode.Create, isFile))
                     {
                          using (StreamWriter writer = new StreamWriter(stream))
                          {
