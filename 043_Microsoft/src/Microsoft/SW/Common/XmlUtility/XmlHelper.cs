@@ -90,9 +90,13 @@ namespace Microsoft.SW.Common.XmlUtility
             {
                 if (obj != null)
                 {
-                    // Any serialization failure makes rt "". The file is still written, and
-                    // StreamWriter replaces any existing content.
+                    // Any serialization failure makes rt "". The file is then left untouched,
+                    // since StreamWriter replaces any existing content.
                     string rt = ConvertObject2Str(obj);
+                    if (string.IsNullOrEmpty(rt))
+                    {
+                        return;
+                    }
                     using (StreamWriter sw = new StreamWriter(xmlFilePath))
                     {
                         sw.Write(rt);
