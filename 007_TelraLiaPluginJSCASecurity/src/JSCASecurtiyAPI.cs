@@ -70,6 +70,7 @@ namespace TelraLia.Plugin.JSCA.Security
         public static bool _jsInitEnv(int type)
         {
             bool ret = false;
+            _jsClearEnv();
             ret = _jsGetKeyInContainer(CRYPT_FIRST,type);
 
             return ret;
@@ -93,8 +94,8 @@ namespace TelraLia.Plugin.JSCA.Security
             }
 
             // The first acquire has no container name, only to enumerate containers; its handle is
-            // overwritten below without being released.
-            if (!CryptAcquireContext(out hCryptProv, null, provName, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET | CRYPT_SILENT))
+            // kept in hEnumProv, so CRYPT_NEXT continues the same enumeration.
+            if (order == CRYPT_FIRST && !CryptAcquireContext(out hEnumProv, null, provName, PROV_RSA_FULL, CRYPT_MACHINE_KEYSET | CRYPT_SILENT))
             {
                 return false;
             }
@@ -102,7 +103,7 @@ namespace TelraLia.Plugin.JSCA.Security
             // dwCount is in and out: buffer size before the call, name length after it.
             uint dwCount = 128;
             System.Text.StringBuilder szContainerName = new System.Text.StringBuilder(128);
-            if (!CryptGetProvParam(hCryptProv, PP_ENUMCONTAINERS, szContainerName, ref dwCount, order))
+            if (!CryptGetProvParam(hEnumProv, PP_ENUMCONTAINERS, szContainerName, ref dwCount, order))
             {
 
                 return false;
@@ -163,7 +164,8 @@ namespace TelraLia.Plugin.JSCA.Security
 
             // An encipherment container holds the wrong key for signing, so its handles are closed
             // and the next container is tried; its result is this call's result.
-            if(extDict.ContainsKey(KEY_USE) && extDict[KEY_USE].ToLower().Contains(ENC_LAB.ToLower()))
+            var keyUsage = certExts["2.5.29.15"] as System.Security.Cryptography.X509Certificates.X509KeyUsageExtension;
+            if(keyUsage != null && (keyUsage.KeyUsages & System.Security.Cryptography.X509Certificates.X509KeyUsageFlags.KeyEncipherment) != 0)
             {
                 if (hKey != IntPtr.Zero)
                 {
@@ -246,9 +248,15 @@ namespace TelraLia.Plugin.JSCA.Security
             {
                 CryptReleaseContext(hCryptProv, 0);
             }
+
+            if (hEnumProv != IntPtr.Zero)
+            {
+                CryptReleaseContext(hEnumProv, 0);
+            }
             hHash = IntPtr.Zero;
             hKey = IntPtr.Zero;
             hCryptProv = IntPtr.Zero;
+            hEnumProv = IntPtr.Zero;
         }
 
         public static ResultType JSCASignData(Dictionary<string, object> args)
@@ -423,6 +431,8 @@ namespace TelraLia.Plugin.JSCA.Security
         public static nint hCryptProv = IntPtr.Zero;
         public static nint hKey = IntPtr.Zero;
         public static nint hHash = IntPtr.Zero;
+        // The container-less handle whose container enumeration CRYPT_NEXT continues.
+        private static nint hEnumProv = IntPtr.Zero;
 
 
         public static ResultType createErrResultType(string errCode)

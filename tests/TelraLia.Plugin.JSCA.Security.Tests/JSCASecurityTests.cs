@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -73,6 +74,30 @@ namespace TelraLia.Plugin.JSCA.Security.Tests
             Assert.Contains("HaiTai", cert.Subject);
             var rsa = (RSACryptoServiceProvider)cert.PublicKey.Key;
             Assert.True(rsa.VerifyData(signed, "SHA1", Convert.FromBase64String((string)data["signDataPEM"])));
+        }
+
+        // The key's first container holds the encryption certificate: the signing container after
+        // it signs.
+        [Fact]
+        public void SignData_SkipsTheEncryptionContainer()
+        {
+            var enc = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CryptoAPI", "HaiTai Cryptographic Service Provider 20575", "haitai-enc");
+            Directory.CreateDirectory(enc);
+            JToken reply;
+            try
+            {
+                Process.Start(new ProcessStartInfo("openssl", "req -x509 -newkey rsa:2048 -nodes -keyout key.pem -out cert.pem -subj /CN=HaiTai-encryption -addext keyUsage=keyEncipherment")
+                    { WorkingDirectory = enc, UseShellExecute = false }).WaitForExit();
+                File.WriteAllText(Path.Combine(enc, "pin.txt"), "123456");
+                reply = Call("JSCASignData", new { inData = "x", passwd = "123456", type = 1 });
+            }
+            finally
+            {
+                Directory.Delete(enc, true);
+            }
+
+            Assert.True((bool)reply["Result"], Errors(reply));
+            Assert.Contains("HaiTai test signer", new X509Certificate2(Convert.FromBase64String((string)reply["Data"][0]["certBase64"])).Subject);
         }
 
         [Fact]
