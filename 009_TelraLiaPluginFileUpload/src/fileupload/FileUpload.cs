@@ -174,7 +174,7 @@ namespace TelraLia.Plugin.FileUpload.fileupload
                         string[] cookieArray = cookies.Split(';');
                         foreach (string cookieStr in cookieArray)
                         {
-                            string[] temp = cookieStr.Trim().Split('=');
+                            string[] temp = cookieStr.Trim().Split(new char[] { '=' }, 2);
                             if (temp.Length == 2)
                             {
                                 Cookie cookie_JSESSIONID = new Cookie(temp[0].Trim(), temp[1].Trim());

@@ -282,8 +282,8 @@ namespace Microsoft.SW.CommunicationServices
             {
                 return cookies;
             }
-            // Only pairs whose name contains JSESSIONID are kept. A value that itself contains '='
-            // splits into more than two parts and is dropped.
+            // Only pairs whose name contains JSESSIONID are kept. Only the first '=' separates
+            // name and value, so a value that itself contains '=' is kept whole.
             string[] dotCookies = oCookies.Split(';');
             foreach (var dotCookie in dotCookies)
             {
@@ -291,7 +291,7 @@ namespace Microsoft.SW.CommunicationServices
                 {
                     continue;
                 }
-                var pair = dotCookie.Split('=');
+                var pair = dotCookie.Split(new char[] { '=' }, 2);
                 if (pair.Length != 2)
                 {
                     continue;

@@ -194,7 +194,7 @@ namespace MITEVEX.Module.Core.Login.ViewModels
 
                 foreach (string cookie in cookies.Split(';'))
                 {
-                    string[] pairs = cookie.Split('=');
+                    string[] pairs = cookie.Split(new char[] { '=' }, 2);
                     // Cookie names are compared without regard to case, and the part after '=' is
                     // taken as the session id.
                     if (pairs[0].Trim().ToUpper().Equals("JSESSIONID"))
