@@ -3,10 +3,11 @@ using System;
 namespace TelraLia.Plugin.JSCA.Security.norlatec.error
 {
     /// <summary>
+    /// JSCA的错误类型
     /// Error codes are returned as strings in ResultType, so callers compare them by their text
     /// value.
     /// </summary>
-    public static partial class JSCAError
+    public static class JSCAError
     {
         ///<summary>
         /// 开卡失败
