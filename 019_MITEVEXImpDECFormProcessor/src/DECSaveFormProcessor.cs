@@ -248,8 +248,8 @@ namespace MITEVEX.Imp.DECFormProcessor
                     {
                         return resultEle;
                     }
-                    // The data element holds the server's result as XML text, so it is parsed
-                    // before the updated file names are read from it.
+                    // ele is the message as it was sent: its data element holds the declaration as
+                    // XML text, so it is parsed before the names of the files to update are read from it.
                     XElement resultData = XElement.Parse(dataValue);
                     var cusMsgId = context.Header?.CopMsgId;
                     var result = EdocRealation.PdfFileUpdate(context, cusMsgId, EdocRealation.GetPdfFileNameUpdate(resultData.AsDE()));
