@@ -34,8 +34,7 @@ namespace MITEVEX.Task
         private void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             List<Microsoft.SW.Event.Task.Job> jobCollection = JobCollection.Jobs;
-            // Count is re-read on each pass, because jobs can be added or removed while the loop
-            // runs.
+            // The lock keeps jobs from being added or removed while the loop runs.
             lock (JobCollection.LockObj)
             {
                 for (int index = 0; index < jobCollection.Count; index++)
