@@ -402,7 +402,6 @@ namespace TelraLia.Plugin.RA.Security
             return rc;
         }
 
-        private const ulong SGD_SM2 = 0x00020100;
         /// <summary>
         /// asymAlgo 密钥算法标志
         /// </summary>

@@ -69,10 +69,7 @@ namespace TelraLia.Plugin.RA.Security
         //返回值：返回指向地址的指针，需要转换成字符串
         //用法： 可以用于tostring("gb2312")查看SO接口版本信息
         [DllImport("UserCpuCardApi.dll", EntryPoint = "RA_GetVersion")]
-        private static extern String _RA_GetVersion();
-
-        [DllImport("UserCpuCardApi.dll", EntryPoint = "RA_GetVersion")]
-        private static extern IntPtr _RA_GetVersionPtr();
+        private static extern IntPtr _RA_GetVersion();
 
         //功能：获取卡上CAID信息
         //参数：
@@ -445,7 +442,7 @@ namespace TelraLia.Plugin.RA.Security
         /// <returns></returns>
         public static String RA_GetVersion()
         {
-            String ret = Marshal.PtrToStringAnsi(_RA_GetVersionPtr());
+            String ret = Marshal.PtrToStringAnsi(_RA_GetVersion());
             return ret;
         }
 

@@ -23,7 +23,6 @@ namespace TelraLia.Plugin.JSCA.Security
         private const string JSCA_PROVNAME_0 = "IdeaBank Secucard Cryptographic Provider V1.0";
         private const string JSCA_PROVNAME_1 = "HaiTai Cryptographic Service Provider 20575";
         private const string SIGN_LAB = "Digital Signature";
-        private const string ENC_LAB = "Key Encipherment";
         /// <summary>
         /// Matched against the certificate extension's friendly name, which is localized, so this
         /// only matches on a system whose OID names come out in Chinese.

@@ -72,12 +72,7 @@ namespace Microsoft.SW.CommunicationServices
             {
                 // Cookies are copied from the data layer once, at Init time. Init must therefore
                 // run before Send, and later changes in the data layer are not picked up.
-                var cookieAddress = BaseAddress;
-                if (!string.IsNullOrEmpty(cookieAddress) && !cookieAddress.StartsWith("http") && !cookieAddress.StartsWith("https"))
-                {
-                    cookieAddress = "http://" + cookieAddress;
-                }
-                var cookies = GetCookies(new Uri(cookieAddress));
+                var cookies = GetCookies(new Uri(AddScheme(BaseAddress)));
                 _Handler.CookieContainer.Add(cookies);
             }
         }
@@ -249,6 +244,18 @@ namespace Microsoft.SW.CommunicationServices
             return pars.TryGetValue(USE_COOKIES, out use) && "TRUE".Equals(use, StringComparison.CurrentCultureIgnoreCase);
         }
 
+        /// <summary>
+        /// An address without a scheme, such as a bare host from the data layer, gets "http://".
+        /// </summary>
+        private static string AddScheme(string address)
+        {
+            if (!string.IsNullOrEmpty(address) && !address.StartsWith("http") && !address.StartsWith("https"))
+            {
+                address = "http://" + address;
+            }
+            return address;
+        }
+
         private string GetRequestAddress(string transactionId)
         {
             string address = BaseAddress;
@@ -257,10 +264,7 @@ namespace Microsoft.SW.CommunicationServices
                 address = (string)((dynamic)DataLayer).ServerAdress;
             }
 
-            if (!string.IsNullOrEmpty(address) && !address.StartsWith("http") && !address.StartsWith("https"))
-            {
-                address = "http://" + address;
-            }
+            address = AddScheme(address);
             // A transactionId with no route makes Send return null without sending anything.
             var trans = RouteTable.GetTransaction("SW", transactionId);
             if (trans == null)
