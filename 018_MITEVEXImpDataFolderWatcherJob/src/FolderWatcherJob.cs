@@ -223,6 +223,7 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
                 ///< 如果有压缩文件，则需要先解压缩。
                 //设置临时的解压缩目录
                 tempFolder = Path.Combine(Path.GetTempPath(), setting.SystemId + "Temp", Path.GetFileNameWithoutExtension(file));
+                context.TempPath = tempFolder;
                 var unZipFileName = file;
                 try
                 {
@@ -588,13 +589,20 @@ namespace MITEVEX.Imp.DataFolderWatcherJob
                         XElement eleRetData;
                         // retData holds XML as text. When RetFormat is XML, the text is parsed and
                         // replaced by the parsed element, so the receipt contains real XML and not
-                        // escaped text.
-                        using (var reader = XmlReader.Create(new StringReader(ele.Element("retData").Value), SafeReaderSettings()))
+                        // escaped text. Text that is not XML stays as it is.
+                        try
                         {
-                            eleRetData = XElement.Load(reader);
+                            using (var reader = XmlReader.Create(new StringReader(ele.Element("retData").Value), SafeReaderSettings()))
+                            {
+                                eleRetData = XElement.Load(reader);
+                            }
+                            ele.Element("retData").Value = string.Empty;
+                            ele.Element("retData").Add(eleRetData);
                         }
-                        ele.Element("retData").Value = string.Empty;
-                        ele.Element("retData").Add(eleRetData);
+                        catch (XmlException ex)
+                        {
+                            LoggerUtility.LogHelper.Log<FolderWatcherJob>("retData不是XML，按文本保存：" + ex.Message, LogCategory.Trace);
+                        }
                     }
 
                 }

@@ -190,6 +190,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                     string bizSeqNo = ToFileNamePart(receipt.Element("BizSeqNo").Value);
                     string fileName = string.Format(pathFormat, context.InBoxPath,
                         bizSeqNo, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+                    fileName = SWRetProcessorBase.FreeReceiptPath(fileName);
                     // With a prior send job, each Receipt child's first element is saved as its
                     // own file instead of the whole SWImpRep envelope; without Receipt elements
                     // the envelope is saved below.
@@ -201,11 +202,11 @@ namespace MITEVEX.Imp.FormProcessorBase
                             foreach (XElement item in retData.Elements("Receipt"))
                             {
                                 // The file name is rebuilt per Receipt so each gets a fresh
-                                // timestamp; two receipts written within the same millisecond for
-                                // one BizSeqNo get the same name and the later save overwrites the
-                                // earlier.
+                                // timestamp; a name already taken within the same millisecond
+                                // gets a "_n" suffix instead of being overwritten.
                                 fileName = string.Format(pathFormat, context.InBoxPath,
                                     bizSeqNo, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
+                                fileName = SWRetProcessorBase.FreeReceiptPath(fileName);
                                 XElement content = item.FirstNode as XElement;
                                 if (content != null)
                                 {

@@ -214,13 +214,14 @@ namespace MITEVEX.Imp.FormProcessorBase
                     // The file name is built from the inbox folder, the cleaned BizSeqNo and the
                     // current time down to milliseconds.
                     var filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddHHmmssfff")));
+                    filePathNew = FreeReceiptPath(filePathNew);
                     if (context.HasSendBeforeJob && context.SendBeforeEnable && receipt != null)
                     {
                         int? rCount = receipt.Element("RetData")?.Elements("Receipt")?.Count();
                         int count = 0;
                         // Each Receipt entry under RetData has its first child element saved as a
                         // separate file, instead of the whole SWImpRep document. The path is
-                        // rebuilt for every entry so each file gets its own timestamp, and
+                        // rebuilt for every entry so each file gets its own name, and
                         // `continue` skips the wrapper save below. Entries whose first node is not
                         // an element are not saved.
                         if (rCount > count && rCount != null)
@@ -228,6 +229,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                             foreach (var item in receipt.Element("RetData").Elements("Receipt"))
                             {
                                 filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddHHmmssfff")));
+                                filePathNew = FreeReceiptPath(filePathNew);
 
                                 XElement recipt = item.FirstNode as XElement;
                                 if (recipt != null)
@@ -248,6 +250,20 @@ namespace MITEVEX.Imp.FormProcessorBase
                 }
 
             }
+        }
+
+        /// <summary>
+        /// A receipt never overwrites another one: when the name is taken (several receipts for
+        /// one BizSeqNo within one millisecond), "_1", "_2", … is added before ".xml".
+        /// </summary>
+        internal static string FreeReceiptPath(string path)
+        {
+            string freePath = path;
+            for (int n = 1; File.Exists(freePath); n++)
+            {
+                freePath = Path.ChangeExtension(path, null) + "_" + n + Path.GetExtension(path);
+            }
+            return freePath;
         }
 
         private static string GetFileNamePart(string value)

@@ -1,6 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using MITEVEX.Imp.FormProcessorBase;
+using MITEVEX.Imp.IFormProcessor;
 using Xunit;
 using static MITEVEX.Import.Tests.ClientFixture;
 using static MITEVEX.Import.Tests.Messages;
@@ -49,6 +53,29 @@ namespace MITEVEX.Import.Tests
 
             var receipt = XElement.Load(Files("MFT", "InBox", "Receipt_" + bizKey + "_*").Single());
             Assert.Equal(new[] { bizKey, "MT1101" }, new[] { "bizKey", "msgType" }.Select(n => receipt.Element(n).Value));
+        }
+
+        private sealed class ReceiptSaver : SWRetProcessorBase
+        {
+            public static void Save(List<XElement> receipts, FormContext context)
+            {
+                SaveReceipt(receipts, context);
+            }
+        }
+
+        [Fact]
+        public void ManyReceiptsForOneKeyInOneCallAreAllKept()
+        {
+            string inBox = Path.Combine(Path.GetTempPath(), "receipts-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(inBox);
+            var receipt = new XElement("SWImpRep", new XElement("BizSeqNo", "K1"),
+                new XElement("RetData", Enumerable.Range(1, 20).Select(i => new XElement("Receipt", new XElement("Entry", i)))));
+            var context = new FormContext { SystemId = "MFT", InBoxPath = inBox, HasSendBeforeJob = true, SendBeforeEnable = true };
+
+            ReceiptSaver.Save(new List<XElement> { receipt, new XElement(receipt) }, context);
+
+            Assert.Equal(40, Directory.GetFiles(inBox, "Receipt_K1_*.xml").Length);
+            Directory.Delete(inBox, true);
         }
     }
 }

@@ -75,9 +75,11 @@ namespace MITEVEX.Import.Tests
 
             Assert.True(client.Run("Send-DEC", () => Done("DecXml", "DecZip")));
 
-            // the same job again, now sending JSON (the setting written in capitals)
+            // the same job again, now sending JSON (the setting written in capitals), receipts in XML:
+            // the server's retData, the business key, is no XML and is kept as text
             var setting = client.Config.GetJobConfiguration("DEC");
             setting.MsgFormat = "JSON";
+            setting.RetFormat = "XML";
             client.Config.SetJobConfiguration(setting);
             try
             {
@@ -87,6 +89,7 @@ namespace MITEVEX.Import.Tests
             finally
             {
                 setting.MsgFormat = "xml";
+                setting.RetFormat = "json";
                 client.Config.SetJobConfiguration(setting);
             }
 
@@ -175,6 +178,7 @@ namespace MITEVEX.Import.Tests
             Assert.Contains("Unknown", Receipt("DEC", "Failed", "BadXsd").Element("failInfo").Value);
             Assert.Contains("MsgType", Receipt("DEC", "Failed", "BadType").Element("failInfo").Value);
             Assert.Equal("错误的报文数", Receipt("DEC", "Failed", "TwoXml").Element("failInfo").Value);
+            Assert.False(Directory.Exists(Path.Combine(Path.GetTempPath(), "DECTemp", "TwoXml")));
             Assert.Equal("CheckFormatFail", Receipt("DEC", "Failed", "BadXml").Element("failCode").Value);
         }
 
