@@ -192,9 +192,9 @@ namespace MITEVEX.Module.Core
                 }
 
                 //如果内存中已经缓存了
-                if (dicParamData.ContainsKey(tableName))
+                if (dicParamData.ContainsKey(tableFilePath))
                 {
-                    return dicParamData[tableName];
+                    return dicParamData[tableFilePath];
                 }
 
                 XElement result = null;
@@ -213,7 +213,7 @@ namespace MITEVEX.Module.Core
                     if (!dicParamInfo.ContainsKey(tableName))
                     {
                         EncodeOrDecodeXmlData(result, false);
-                        dicParamData[tableName] = result;
+                        dicParamData[tableFilePath] = result;
                         return result;
                     }
                     //如果参数信息中存在这个表格
@@ -229,7 +229,7 @@ namespace MITEVEX.Module.Core
                                 // Values are decompressed in place before caching, so the cache
                                 // always holds plain text.
                                 EncodeOrDecodeXmlData(result, false);
-                                dicParamData[tableName] = result;
+                                dicParamData[tableFilePath] = result;
                                 return result;
                             }
                         }
@@ -269,7 +269,7 @@ namespace MITEVEX.Module.Core
                     // The uncompressed result is cached before the save. A later failure in clone,
                     // compress or save is logged and returns null, but the cache still holds this
                     // table.
-                    dicParamData[tableName] = result;
+                    dicParamData[tableFilePath] = result;
 
                     // Compression runs on a clone, so the cached and returned element keep their
                     // plain values.
@@ -308,14 +308,22 @@ namespace MITEVEX.Module.Core
             Dictionary<string, string> info = new Dictionary<string, string>();
             try
             {
-                var jarray = this.CommunicationService.Send<JArray>(_DefaultSystemId, "SW.ParameterInfo", new
+                JArray jarray = null;
+                try
                 {
-                    versionTime = "",
-                });
+                    jarray = this.CommunicationService.Send<JArray>(_DefaultSystemId, "SW.ParameterInfo", new
+                    {
+                        versionTime = "",
+                    });
+                }
+                catch (Exception e)
+                {
+                    _Logger.Log(e.ToString(), Category.Exception, Priority.High);
+                }
 
-                // An empty or null server answer falls back to the last saved paramInfo.xml. With
-                // no usable file, the result is an empty map, and then every table with a local
-                // file is served from disk unchecked.
+                // An empty, null or failed server answer falls back to the last saved
+                // paramInfo.xml. With no usable file, the result is an empty map, and then every
+                // table with a local file is served from disk unchecked.
                 if (jarray == null || jarray.Count == 0)
                 {
                     if (!File.Exists(_ParamInfoFilePath))
@@ -365,9 +373,8 @@ namespace MITEVEX.Module.Core
         public override bool TryGetMember(GetMemberBinder binder, out object result)
         {
             // The member name takes the form "table@system", for example "Area@xyz" reads
-            // data/codetable/xyz/Area.xml. With no "@", the system defaults to "par". The cache
-            // key is the table name alone, so the same table under two systems shares one cache
-            // entry.
+            // data/codetable/xyz/Area.xml. With no "@", the system defaults to "par". Tables are
+            // cached by their file, so the same table under two systems has two cache entries.
             string[] tables = binder.Name.Split('@');
 
             string syscade = _DefaultSystemId;

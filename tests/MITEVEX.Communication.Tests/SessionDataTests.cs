@@ -45,6 +45,12 @@ namespace MITEVEX.Communication.Tests
                 new XElement("Node", new XElement("currCd", ZipHelper.GZipCompressString("142")), new XElement("currNm", ZipHelper.GZipCompressString("人民币(本地)"))))
                 .Save(Path.Combine(folder, "par", "CURR.xml"));
             Assert.Equal("人民币(本地)", codeTable.GetMemeberValueByKey("CURR", "currCd", "142", "currNm"));
+            // the same table stored under another system is read from its own file
+            Directory.CreateDirectory(Path.Combine(folder, "xyz"));
+            new XElement("Root", new XElement("VersionTime", ""),
+                new XElement("Node", new XElement("currCd", ZipHelper.GZipCompressString("142")), new XElement("currNm", ZipHelper.GZipCompressString("人民币(xyz)"))))
+                .Save(Path.Combine(folder, "xyz", "CURR.xml"));
+            Assert.Equal("人民币(xyz)", codeTable.GetMemeberValueByKey("CURR@xyz", "currCd", "142", "currNm"));
 
             IEnumerable<XElement> live = codeTable.Query("CURR", "currCd='502' and currSymbol='USD'");
             Assert.Equal("美元", live.Single().Element("currNm").Value);
