@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
@@ -43,6 +44,25 @@ namespace MITEVEX.Import.Tests
 
             mft.IsBizCheck = false;
             client.Config.SetJobConfiguration(mft);
+        }
+
+        [Fact]
+        public void AFailedSaveReachesTheCaller()
+        {
+            string file = Path.Combine(Folder, "data", "config", "DFWJobSettings.xml");
+            client.Config.SetJobConfiguration(client.Config.GetJobConfiguration("DEC"));
+            string saved = File.ReadAllText(file);
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => client.Config.SaveAllJobConfigurations(client.Config.GetAllJobConfigurations()));
+            }
+            finally
+            {
+                Directory.Delete(file);
+                File.WriteAllText(file, saved);
+            }
         }
     }
 }

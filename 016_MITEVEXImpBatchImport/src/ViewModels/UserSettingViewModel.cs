@@ -90,9 +90,9 @@ namespace MITEVEX.Imp.BatchImport.ViewModels
                         return;
                     }
                     // Saved first. The folders are then created from the paths in sendConfigInfo.
-                    jobConfigurationService.SaveAllJobConfigurations(sendConfigInfo);
                     try
                     {
+                        jobConfigurationService.SaveAllJobConfigurations(sendConfigInfo);
                         CreateAllFolders();
                     }
                     catch (Exception ex)

@@ -108,7 +108,8 @@ namespace Microsoft.SW.Common.XmlUtility
             }
             catch (Exception ex)
             {
-
+                // A failed write reaches the caller, which would otherwise take it as saved.
+                throw;
             }
         }
 
