@@ -100,6 +100,9 @@ namespace TelraLia.Plugin.FileUpload
 
                     Dictionary<string, object> returnData = new Dictionary<string, object>();
                     List<Dictionary<string, object>> fileInfoList = new List<Dictionary<string, object>>();
+                    // Each result entry's queued file, so the results are matched to the very file
+                    // that was queued and not by name.
+                    Dictionary<Dictionary<string, object>, FileUploadEntity> queuedFiles = new Dictionary<Dictionary<string, object>, FileUploadEntity>();
                     returnData["assono"] = assono;
                     returnData["replace"] = replace;
                     returnData["delLocalFile"] = del;
@@ -144,6 +147,7 @@ namespace TelraLia.Plugin.FileUpload
                         fileInfo["uploadFileName"] = fileName;// 上传后的文件名,最终下载使用该名字，且处理过可能出现特殊字符的问题
                         fileInfo["fileSize"] = fileObj.Length;
                         bool r = upload.addFileInfo(file0);
+                        queuedFiles[fileInfo] = file0;
                         fileInfo["status"] = r ? "4" : "-4";
                         // Once one file fails to queue, result stays false; later successes do not
                         // reset it.
@@ -177,14 +181,12 @@ namespace TelraLia.Plugin.FileUpload
                         {
                             Dictionary<string, object> fileInfo = fileInfoList[i]; //保存本次上传结果到结果集
                             if ("-4".Equals(fileInfo["status"])) continue; //未加入上传列表
-                            // Files are matched by the target upload name, not by local path,
-                            // within the newest N entries. Two files with the same name, or an
-                            // empty name, can match the wrong entity.
-                            string filePath = Convert.ToString(fileInfo["uploadFileName"]);
-                            FileUploadEntity finishFile = upload.FindFinishedFileEntity(filePath, finishFileCountEnd - finishFileCountStart);
+                            // Files are matched by the entity that was queued for them, within
+                            // the newest N entries.
+                            FileUploadEntity finishFile = upload.FindFinishedFileEntity(queuedFiles[fileInfo], finishFileCountEnd - finishFileCountStart);
                             if (finishFile == null)
                             {
-                                FileUploadEntity errFile = upload.FindErrFileEntity(filePath, errFileCountEnd - errFileCountStart);
+                                FileUploadEntity errFile = upload.FindErrFileEntity(queuedFiles[fileInfo], errFileCountEnd - errFileCountStart);
                                 if (errFile != null)
                                 {
                                     fileInfo["uploadFileInfo"] = errFile.msg;

@@ -122,6 +122,22 @@ namespace TelraLia.Plugin.FileUpload.Tests
         }
 
         [Fact]
+        public void FilesWithoutATargetNameEachGetTheirOwnStoredName()
+        {
+            var first = LocalFile("first.txt", 100, 7);
+            var second = LocalFile("second.txt", 200, 8);
+            var stored = new[] { Sha1(File.ReadAllBytes(first)) + ".txt", Sha1(File.ReadAllBytes(second)) + ".txt" };
+            var args = Args(FileArg(first, ""), FileArg(second, ""));
+            args["sync"] = "N";
+
+            var reply = Upload(args);
+
+            Assert.True((bool)reply["Result"], reply.ToString());
+            Assert.Equal(stored, reply["Data"][0]["filesInfo"].Select(f => (string)f["uploadFileName"]));
+            Assert.All(stored, name => Assert.True(File.Exists(Stored(name))));
+        }
+
+        [Fact]
         public void InterruptedUploadResumesFromTheServersOffset()
         {
             var path = LocalFile("resume.bin", Big, 3);

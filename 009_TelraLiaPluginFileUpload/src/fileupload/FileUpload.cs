@@ -89,16 +89,16 @@ namespace TelraLia.Plugin.FileUpload.fileupload
         /// <summary>
         /// 查找已处理列表中的指定记录
         /// </summary>
-        /// <param name="fileName"></param>
+        /// <param name="file">加入上传列表的记录</param>
         /// <returns></returns>
-        public FileUploadEntity FindFinishedFileEntity(string fileName, int deep)
+        public FileUploadEntity FindFinishedFileEntity(FileUploadEntity file, int deep)
         {
             if (deep <= 0) return null;
             FileUploadForm form = (FileUploadForm)FormStaticCache.GetForm("FileBatchUpload");
             for (int i = form.fileFinishedBindingSource.Count - 1; i >= form.fileFinishedBindingSource.Count - deep && i >= 0; i--)
             {
                 FileUploadEntity tmpFile = (FileUploadEntity)form.fileFinishedBindingSource[i];
-                if (tmpFile.fileName == fileName) return tmpFile;
+                if (tmpFile == file) return tmpFile;
             }
 
             return null;
@@ -108,16 +108,16 @@ namespace TelraLia.Plugin.FileUpload.fileupload
         /// <summary>
         /// 查找失败列表中的指定记录
         /// </summary>
-        /// <param name="fileName"></param>
+        /// <param name="file">加入上传列表的记录</param>
         /// <returns></returns>
-        public FileUploadEntity FindErrFileEntity(string fileName, int deep)
+        public FileUploadEntity FindErrFileEntity(FileUploadEntity file, int deep)
         {
             if (deep <= 0) return null;
             FileUploadForm form = (FileUploadForm)FormStaticCache.GetForm("FileBatchUpload");
             for (int i = form.fileErrBindingSource.Count - 1; i >= form.fileErrBindingSource.Count - deep && i >= 0; i--)
             {
                 FileUploadEntity tmpFile = (FileUploadEntity)form.fileErrBindingSource[i];
-                if (tmpFile.fileName == fileName) return tmpFile;
+                if (tmpFile == file) return tmpFile;
             }
 
             return null;
