@@ -260,9 +260,9 @@ namespace MITEVEX.Core.StartPage.ViewModels
         {
             // Download module.
             string moduleName = plugin.Name;
-            // The "already loaded" test is a substring match on each part's text. For example, a
-            // plugin named "Pay" also counts as loaded when a "PayRoll" part is present.
-            int num = this._AggregateCatalog.Parts.Where(p => p.ToString().Contains(plugin.Name)).Count();
+            // The "already loaded" test looks for the plugin name as a whole segment of each
+            // part's dotted name, so "Pay" is not taken as loaded when only "PayRoll" is.
+            int num = this._AggregateCatalog.Parts.Where(p => p.ToString().Split('.').Contains(plugin.Name)).Count();
             if (num > 0)
                 return false;
 
