@@ -1104,11 +1104,12 @@ namespace TelraLia.Plugin.RA.Security
                 return ret;
             }
 
-            // The packed result is returned both as raw bytes and as a GBK-decoded string. Its
-            // layout needs separate parsing, as described on the native declaration.
+            // The packed result is returned both as raw bytes and as Base64 text, which keeps
+            // every byte for RA_PortDecrypt. Its layout needs separate parsing, as described on
+            // the native declaration.
             szOutDataByteArray = new Byte[nOutDataLen];
             System.Array.Copy(szOutData, szOutDataByteArray, nOutDataLen);
-            szOutDataPEM = gbkEncoding.GetString(szOutDataByteArray);
+            szOutDataPEM = Convert.ToBase64String(szOutDataByteArray);
 
             return ret;
         }
@@ -1122,9 +1123,8 @@ namespace TelraLia.Plugin.RA.Security
         //返回值：0表示调用成功，非0失败
         public static UInt32 RA_PortDecrypt(string inData, out Byte[] szOutDataByteArray, out String szOutDataPEM)
         {
-            // The encrypted input is taken as GBK bytes of inData. The same encoding must have
-            // been used when that text was produced.
-            Byte[] inputBytes = gbkEncoding.GetBytes(inData);
+            // The encrypted input is the Base64 text that RA_PortEncrypt gives.
+            Byte[] inputBytes = Convert.FromBase64String(inData);
             UInt32 nInputDataLen = (UInt32)inputBytes.Length;
             // The buffer follows the same rule as the encrypt path: input bytes plus 2048. On
             // success nOutDataLen comes back as the real length of the decrypted data.

@@ -283,7 +283,7 @@ namespace TelraLia.Plugin.JSCA.Security
             String retSignDataPEM = String.Empty;
             String retCertDataBase64 = String.Empty;
             //base64输入信息
-            String retInDataBase64 = Convert.ToBase64String(utf8Encoding.GetBytes(inData));
+            String retInDataBase64 = Convert.ToBase64String(gb2312Encoding.GetBytes(inData));
             //取证书base64
             uint dataLen = 0;
             if (!Crypt32.CryptGetKeyParam(hKey, Crypt32.KP_CERTIFICATE, null, ref dataLen, 0))

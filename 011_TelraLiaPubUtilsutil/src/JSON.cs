@@ -184,9 +184,8 @@ namespace TelraLia.Pub.Utils.util
                     }
                     else { toJsString(sb, key.ToString(), '"', "<>"); sb.Append(':'); }
 
-                    // Nested values always use the default quoting, so forceQuoteName applies only
-                    // to the top level.
-                    encodeObject(sb, o[key]);
+                    // Nested values keep the caller's forceQuoteName.
+                    encodeObject(sb, o[key], forceQuoteName);
                     i++;
                 }
                 sb.Append('}');
@@ -199,7 +198,7 @@ namespace TelraLia.Pub.Utils.util
                 for (int i = 0, len = arr.Length; i < len; i++)
                 {
                     if (i > 0) { sb.Append(','); }
-                    encodeObject(sb, arr.GetValue(i));
+                    encodeObject(sb, arr.GetValue(i), forceQuoteName);
                 }
                 sb.Append(']');
                 return;
