@@ -190,7 +190,6 @@ namespace MITEVEX.Imp.FormProcessorBase
                     string bizSeqNo = ToFileNamePart(receipt.Element("BizSeqNo").Value);
                     string fileName = string.Format(pathFormat, context.InBoxPath,
                         bizSeqNo, DateTime.Now.ToString("yyyyMMddHHmmssfff"));
-                    fileName = SWRetProcessorBase.FreeReceiptPath(fileName);
                     // With a prior send job, each Receipt child's first element is saved as its
                     // own file instead of the whole SWImpRep envelope; without Receipt elements
                     // the envelope is saved below.
@@ -219,6 +218,7 @@ namespace MITEVEX.Imp.FormProcessorBase
                             continue;
                         }
                     }
+                    fileName = SWRetProcessorBase.FreeReceiptPath(fileName);
                     receipt.Save(fileName);
                     LogHelper.Log<SWRetProcessBase>(context.SystemId + "：保存回执：" + fileName);
                 }

@@ -214,7 +214,6 @@ namespace MITEVEX.Imp.FormProcessorBase
                     // The file name is built from the inbox folder, the cleaned BizSeqNo and the
                     // current time down to milliseconds.
                     var filePathNew = string.Format(filePath, context.InBoxPath, GetFileNamePart(string.Format("{0}", receipt.Element("BizSeqNo").Value)), string.Format("{0}", DateTime.Now.ToString("yyyyMMddHHmmssfff")));
-                    filePathNew = FreeReceiptPath(filePathNew);
                     if (context.HasSendBeforeJob && context.SendBeforeEnable && receipt != null)
                     {
                         int? rCount = receipt.Element("RetData")?.Elements("Receipt")?.Count();
@@ -245,6 +244,7 @@ namespace MITEVEX.Imp.FormProcessorBase
 
                     }
 
+                    filePathNew = FreeReceiptPath(filePathNew);
                     receipt.Save(filePathNew);
                     LogHelper.Log<SWRetProcessBase>(context.SystemId + "：保存回执：" + filePathNew, LogCategory.Trace);
                 }
